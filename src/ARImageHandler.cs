@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using LitJson;
-using SimpleJSON;
 using RSG;
 using Vuforia;
 
-using WiseTool;
 
 public class ARImageHandler : Singleton<ARImageHandler>
 {

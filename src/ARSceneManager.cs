@@ -1,7 +1,7 @@
 using RSG;
 using System;
 using UnityEngine;
-using Obbeno.UI;
+using Vatio.UI;
 using Vuforia;
 using WanzyeeStudio;
 
@@ -266,7 +266,7 @@ public class ARSceneManager : Singleton<ARSceneManager>, IOperationsHelper
     {
         m_sideMenu.enabled = false;
         // When the menu is not centred, Toggle is called to bring it back before leaving.
-        if (m_sideMenu.CurrentMenuState != SideMenu.MenuState.CENTER)
+        if (m_sideMenu.CurrentMenuState != SideMenu.MenuState.Closed)
         {
             m_sideMenu.Toggle(true);
         }

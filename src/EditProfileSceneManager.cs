@@ -73,7 +73,7 @@ public class EditProfileSceneManager : Singleton<EditProfileSceneManager>
             ErrorContent += Constraint.ErrorMsg.InvalidName;
         }
 
-        if (model.gender.Equals(GENDER.NONE.ToString()))
+        if (model.gender.Equals(GENDER.none.ToString()))
         {
             ErrorContent += "\n" + Constraint.ErrorMsg.InvalidGender;
         }

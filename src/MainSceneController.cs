@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using RSG;
-using Obbeno.UI;
+using Vatio.UI;
 
 /// <summary>
 /// Scene Main controller.
@@ -583,7 +583,7 @@ public class MainSceneController : Singleton<MainSceneController> {
         // Close side menu
         CloseSideMenu();
 
-        Singleton<SceneHelper>.Instance.LoadSceneAsync(Constraint.Scene.LocalAR, addBackStack : true, useMask : true);
+        Singleton<SceneHelper>.Instance.LoadSceneAsync(Constraint.Scene.LocalAR, true, true);
     }
 
     /// <summary>
@@ -683,7 +683,7 @@ public class MainSceneController : Singleton<MainSceneController> {
         m_sideMenu.enabled = false;
 
         // Close unfolded side menu
-        if (m_sideMenu.CurrentMenuState != SideMenu.MenuState.Close)
+        if (m_sideMenu.CurrentMenuState != SideMenu.MenuState.Closed)
             m_sideMenu.Toggle(true);
     }
 

@@ -1,5 +1,4 @@
 using RSG;
-using ReadOnlys;
 using UnityEngine;
 using Vatio.UI;
 

@@ -114,7 +114,7 @@ public class ServerConnector : Singleton<ServerConnector>
             case RequestObject.RequestMode.POST:
                 switch (request.ParamMode)
                 {
-                    case RequestObject.ParameterMode.BODY:
+                    case RequestObject.ParameterMode.JSON:
                         request.headers.Add("Content-Type", "raw");
                         break;
                 }
@@ -123,7 +123,7 @@ public class ServerConnector : Singleton<ServerConnector>
                 request.headers.Add("X-HTTP-Method-Override", "PUT");
                 switch (request.ParamMode)
                 {
-                    case RequestObject.ParameterMode.BODY:
+                    case RequestObject.ParameterMode.JSON:
                         request.headers.Add("Content-Type", "raw");
                         break;
                 }
@@ -139,7 +139,7 @@ public class ServerConnector : Singleton<ServerConnector>
      
                 switch (request.ParamMode)
                 {
-                    case RequestObject.ParameterMode.BODY:
+                    case RequestObject.ParameterMode.JSON:
                         var bytes = System.Text.Encoding.UTF8.GetBytes(request.payloadStr);        
                         bytes = System.Text.Encoding.ASCII.GetBytes(request.payloadStr.ToCharArray());
                         if (bytes.Length > 0)

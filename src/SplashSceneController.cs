@@ -530,7 +530,7 @@ public class SplashSceneController : Singleton<SplashSceneController>
         // scene switch.
         Resources.UnloadUnusedAssets();
         GeneralManager.Instance.arDataSet.type = bundleData.multitarget ?
-            ARServiceDataSet.Type.MULTITARGET : ARServiceDataSet.Type.IMAGETARGET;
+            ARServiceDataSet.Type.multi : ARServiceDataSet.Type.single;
 
         // Stops the progress and speed coroutines so they no longer poll the loader after the
         // scene changes.

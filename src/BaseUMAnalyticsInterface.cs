@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a platform's analytics handler.
+/// </summary>
+public interface BaseUMAnalyticsInterface
+{
+}

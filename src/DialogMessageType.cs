@@ -1,0 +1,5 @@
+public enum DialogMessageType
+{
+    GENERAL,
+    ERROR
+}

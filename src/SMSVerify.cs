@@ -1,0 +1,5 @@
+public enum SMSVerify
+{
+    REGISTER,
+    FORGET_PW
+}
