@@ -141,7 +141,8 @@ public static class LeanTween
                 continue;
             }
             s_tweens.Remove(d);
-            if (d.onComplete != null) d.onComplete();
+            try { if (d.onComplete != null) d.onComplete(); }
+            catch (Exception ex) { Engine.ReportException(ex); }
         }
     }
 }

@@ -222,6 +222,7 @@ namespace Vuforia
         StateManager m_state = new StateManager();
 
         public T GetTracker<T>() where T : Tracker { return m_objectTracker as T; }
+        internal void Clear() { m_state = new StateManager(); }
 
         public StateManager GetStateManager()
         {

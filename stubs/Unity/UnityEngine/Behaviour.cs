@@ -143,7 +143,10 @@ namespace UnityEngine
             while (m_stack.Count > 0)
             {
                 var top = m_stack.Peek();
-                if (!top.MoveNext())
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception ex) { Engine.ReportException(ex); done = true; return; }
+                if (!more)
                 {
                     m_stack.Pop();
                     continue;
@@ -175,7 +178,9 @@ namespace UnityEngine
             var m = mb.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
                 args.Select(a => a.GetType()).ToArray(), null);
             if (m == null) return;
-            var result = m.Invoke(mb, args);
+            object result;
+            try { result = m.Invoke(mb, args); }
+            catch (TargetInvocationException ex) { Engine.ReportException(ex.InnerException); return; }
             if (result is IEnumerator routine) mb.StartCoroutine(routine);
         }
 
@@ -260,6 +265,15 @@ namespace UnityEngine
 
         internal static void Write(string line) { if (log != null) log(line); else Console.WriteLine(line); }
 
+        /// <summary>An exception thrown by a script: Unity logs it and goes on with the frame.</summary>
+        public static void ReportException(Exception ex)
+        {
+            exceptions.Add(ex);
+            Console.Error.WriteLine(ex.GetType().Name + ": " + ex.Message + "\n" + ex.StackTrace);
+        }
+
+        public static readonly List<Exception> exceptions = new List<Exception>();
+
         /// <summary>Runs one frame: network results arrive, a pending scene load happens, then the scripts run.</summary>
         public static void Frame()
         {
@@ -288,7 +302,11 @@ namespace UnityEngine
         {
             Action[] actions;
             lock (s_posted) { actions = s_posted.ToArray(); s_posted.Clear(); }
-            foreach (var a in actions) a();
+            foreach (var a in actions)
+            {
+                try { a(); }
+                catch (Exception ex) { ReportException(ex); }
+            }
         }
 
         /// <summary>Builds objects with their fields set before Awake, as a scene or prefab is loaded.</summary>
@@ -309,6 +327,23 @@ namespace UnityEngine
             foreach (var t in go.GetComponentsInChildren<Transform>(true)) GameObject.all.Remove(t.gameObject);
             go.isAsset = true;
             return root;
+        }
+
+        /// <summary>Ends the running app and clears the engine, as a process exit would; the next start uses dataPath.</summary>
+        public static void Reset(string dataPath)
+        {
+            foreach (var go in GameObject.all.ToArray()) if (go.transform.parent == null) go.DestroyNow();
+            Lifecycle.pendingStart.Clear();
+            LeanTween.cancelAll();
+            WWW.AwaitPending();
+            lock (s_posted) s_posted.Clear();
+            SceneManagement.SceneManager.Clear();
+            Vuforia.TrackerManager.Instance.Clear();
+            Application.UseDataPath(dataPath);
+            Application.isQuitting = false;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            PlayerPrefs.Reload();
+            Debug.logger.logEnabled = true;
         }
 
         public static IEnumerable<GameObject> Roots()

@@ -88,6 +88,11 @@ namespace UnityEngine
         public float length { get; private set; }
         public bool LoadAudioData() { return true; }
 
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
+        }
+
         public static AudioClip FromBytes(string name, byte[] data)
         {
             return new AudioClip { name = name, length = IsWav(data) ? WavLength(data) : Mp3Length(data) };

@@ -33,6 +33,12 @@ namespace UnityEngine
             }
         }
 
+        internal static void UseDataPath(string path)
+        {
+            s_dataPath = path;
+            if (path != null) Directory.CreateDirectory(path);
+        }
+
         public static string streamingAssetsPath
         {
             get
@@ -46,7 +52,7 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.ChineseSimplified; } }
-        public static bool isQuitting { get; private set; }
+        public static bool isQuitting { get; internal set; }
         public static void Quit() { isQuitting = true; }
     }
 
@@ -145,6 +151,7 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+        internal static void Reload() { s_values = null; }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 

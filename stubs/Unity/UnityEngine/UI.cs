@@ -97,11 +97,19 @@ namespace UnityEngine.Events
     /// <summary>Persistent calls (set in a scene, remapped on Instantiate) and runtime listeners.</summary>
     public abstract class UnityEventBase
     {
-        protected List<KeyValuePair<Object, string>> m_persistent = new List<KeyValuePair<Object, string>>();
-
-        public void AddPersistentListener(Object target, string methodName)
+        class Call
         {
-            m_persistent.Add(new KeyValuePair<Object, string>(target, methodName));
+            public Object target;
+            public string method;
+            public object argument;
+        }
+
+        readonly List<Call> m_persistent = new List<Call>();
+
+        /// <summary>A call set in the scene: the target's method, with a fixed argument when one is given.</summary>
+        public void AddPersistentListener(Object target, string methodName, object argument = null)
+        {
+            m_persistent.Add(new Call { target = target, method = methodName, argument = argument });
         }
 
         public int GetPersistentEventCount() { return m_persistent.Count; }
@@ -110,10 +118,12 @@ namespace UnityEngine.Events
         {
             foreach (var call in m_persistent.ToArray())
             {
-                if (call.Key == null) continue;
-                var m = call.Key.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                    .First(x => x.Name == call.Value && x.GetParameters().Length == args.Length);
-                m.Invoke(call.Key, args);
+                if (call.target == null) continue;
+                var callArgs = call.argument != null ? new[] { call.argument } : args;
+                var m = call.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .First(x => x.Name == call.method && x.GetParameters().Length == callArgs.Length);
+                try { m.Invoke(call.target, callArgs); }
+                catch (TargetInvocationException ex) { Engine.ReportException(ex.InnerException); }
             }
         }
 
@@ -121,7 +131,7 @@ namespace UnityEngine.Events
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType());
             foreach (var call in m_persistent)
-                copy.m_persistent.Add(new KeyValuePair<Object, string>(map.TryGetValue(call.Key, out var t) ? t : call.Key, call.Value));
+                copy.m_persistent.Add(new Call { target = map.TryGetValue(call.target, out var t) ? t : call.target, method = call.method, argument = call.argument });
             return copy;
         }
     }
@@ -206,6 +216,8 @@ namespace UnityEngine.SceneManagement
             op.progress = 1f;
             op.isDone = true;
         }
+
+        internal static void Clear() { s_pendingScene = null; s_activeScene = string.Empty; }
 
         internal static string CurrentSceneName { get { return loadingScene ?? s_activeScene; } }
     }
