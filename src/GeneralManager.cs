@@ -26,6 +26,7 @@ public class GeneralManager : Singleton<GeneralManager>
 
         isLoginBtnClicked = false;
         arDataSet = new ARServiceDataSet();
+        Init();
 
         Login();
 

@@ -16,7 +16,7 @@ namespace Player
             SceneManager.Register(Constraint.Scene.Splash, Splash);
             SceneManager.Register(Constraint.Scene.Login, Login);
             SceneManager.Register(Constraint.Scene.LocalAR, LocalAR);
-            SceneManager.Register(Constraint.Scene.Main, Main);
+            SceneManager.Register(Constraint.Scene.Main, MainScene);
             SceneManager.Register(Constraint.Scene.Webview, WebView);
             SceneManager.Register(Constraint.Scene.EditProfile, EditProfile);
         }
@@ -105,7 +105,7 @@ namespace Player
             B.Set(controller, "m_sideMenu", SideMenu(canvas));
         }
 
-        static void Main()
+        static void MainScene()
         {
             var canvas = B.Go("Canvas");
             var menu = SideMenu(canvas);

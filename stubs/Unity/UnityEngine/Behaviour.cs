@@ -47,6 +47,12 @@ namespace UnityEngine
             if (newParent != null) newParent.children.Add(this);
         }
 
+        public bool IsChildOf(Transform parent)
+        {
+            for (var t = this; t != null; t = t.m_parent) if (t == parent) return true;
+            return false;
+        }
+
         public Transform Find(string path)
         {
             Transform t = this;

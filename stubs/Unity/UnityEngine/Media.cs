@@ -107,7 +107,7 @@ namespace UnityEngine
             {
                 string id = System.Text.Encoding.ASCII.GetString(d, pos, 4);
                 int size = BitConverter.ToInt32(d, pos + 4);
-                if (id == "fmt ") byteRate = BitConverter.ToInt32(d, pos + 12);
+                if (id == "fmt ") byteRate = BitConverter.ToInt32(d, pos + 16);
                 if (id == "data") return byteRate > 0 ? (float)Math.Min(size, d.Length - pos - 8) / byteRate : 0;
                 pos += 8 + size + (size & 1);
             }
