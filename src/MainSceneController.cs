@@ -38,10 +38,10 @@ public class MainSceneController : Singleton<MainSceneController> {
     GameObject m_videoManager;
     public GameObject GetVideoManager { get { return m_videoManager; } }
     /// <summary>
-    /// This looks up the child on every access and returns null if the video manager has no
-    /// MediaPlayerCtrl beneath it.
+    /// This looks up the child on every access, also while the video manager is hidden, and returns
+    /// null if the video manager has no MediaPlayerCtrl beneath it.
     /// </summary>
-    public MediaPlayerCtrl GetMediaPlaterCtrl { get { return m_videoManager.GetComponentInChildren<MediaPlayerCtrl>(); } }
+    public MediaPlayerCtrl GetMediaPlaterCtrl { get { return m_videoManager.GetComponentInChildren<MediaPlayerCtrl>(true); } }
     System.Action m_videoFinishedCallback;
     System.Action m_audioFinishedCallback;
 

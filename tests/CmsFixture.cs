@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using RSG;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,38 +20,16 @@ public sealed class CmsFixture
         s_server.Start();
         HttpClient.DefaultProxy = new WebProxy($"http://127.0.0.1:{s_server.Port}");
         AppDomain.CurrentDomain.ProcessExit += (s, e) => s_server.Dispose();
-        ServerConnector.isEnabled = true;
-        InstallDialogManager();
     }
 
     public CmsServer.CmsServer Server { get { return s_server; } }
 
-    /// <summary>ServerConnector shows a system dialog on every HTTP error, so the scene needs a DialogManager with its prefab.</summary>
-    static void InstallDialogManager()
+    /// <summary>Starts the app from its Loader scene with a fresh data folder, as the Player does.</summary>
+    public static Player.Host StartApp()
     {
-        var dialog = new GameObject("SystemMsgDialog");
-        var ctrl = dialog.AddComponent<SystemMessageDialogController>();
-        foreach (var name in new[] { "m_titleTxt", "m_contentTxt", "m_primaryBtnCaption", "m_secondaryBtnCaption" })
-            SetField(ctrl, name, Child(dialog, name).AddComponent<Text>());
-        SetField(ctrl, "m_primaryBtn", Child(dialog, "m_primaryBtn").AddComponent<Button>());
-        SetField(ctrl, "m_secondaryBtn", Child(dialog, "m_secondaryBtn").AddComponent<Button>());
-        Engine.Asset(dialog);
-
-        var manager = new GameObject("DialogManager").AddComponent<DialogManager>();
-        SetField(manager, "m_prefabSystemMsgDialog", dialog);
-        SetField(manager, "m_prefabLoadingCanvas", Engine.Asset(new GameObject("LoadingCanvas")));
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go;
-    }
-
-    static void SetField(object target, string name, object value)
-    {
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        var host = new Player.Host(Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N")));
+        Engine.Run(0.1f);
+        return host;
     }
 }
 

@@ -14,6 +14,7 @@ public class CmsTests
     public CmsTests(CmsFixture fixture)
     {
         m_server = fixture.Server;
+        CmsFixture.StartApp();
     }
 
     string SendCode(string phone, SMSVerify type, string action)

@@ -97,11 +97,14 @@ namespace Player
 
         #region Finding objects
 
-        /// <summary>Every active object in drawing order (later ones are drawn over earlier ones).</summary>
+        /// <summary>Every active object in drawing order (later ones are drawn over earlier ones); a full-screen
+        /// page (an object named ...Page) hides what is drawn before it.</summary>
         static List<GameObject> Drawn()
         {
             var list = new List<GameObject>();
             foreach (var root in Engine.Roots()) Collect(root, list);
+            int page = list.FindLastIndex(g => g.name.EndsWith("Page"));
+            if (page > 0) list.RemoveAll(g => list.IndexOf(g) < page && !list[page].transform.IsChildOf(g.transform));
             return list;
         }
 

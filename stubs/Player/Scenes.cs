@@ -138,7 +138,7 @@ namespace Player
             B.Set(c, "m_videoPauseButton", B.Add<Image>(videoPause.gameObject));
             B.Set(c, "m_videoPlayBtnText", B.Text(videoPause.gameObject, "Text"));
             B.Button(videoManager, "VideoReplayButton", c, "OnVideoReplayBtnClicked");
-            var pass = B.Go("PassMessage", canvas, false);
+            var pass = B.Go("PassMessage", canvas);
             B.Text(pass, "Text");
             B.Set(c, "m_passObj", pass);
             var mcText = B.Go("MC_Text", canvas, false);
@@ -152,7 +152,7 @@ namespace Player
             B.Set(c, "m_mcAudio", B.Add<AudioSource>(B.Go("MCAudio", canvas)));
             B.Set(c, "m_replayAudioBtn", B.Button(canvas, "ReplayButton", c, "OnReplayAudioBtnClicked", null, false));
             var finish = B.Go("FinishButtons", canvas, false);
-            B.Button(finish, "RestartButton", c, "OnRestartBtnClicked");
+            B.Button(canvas, "RestartButton", c, "OnRestartBtnClicked");
             B.Button(finish, "FinishBackButton", c, "OnBackBtnClicked");
             B.Set(c, "m_finishBtnContainer", finish);
             B.Button(canvas, "BackButton", c, "OnBackBtnClicked");

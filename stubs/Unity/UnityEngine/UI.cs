@@ -146,7 +146,11 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             InvokePersistent(new object[0]);
-            foreach (var l in m_listeners.ToArray()) l();
+            foreach (var l in m_listeners.ToArray())
+            {
+                try { l(); }
+                catch (Exception ex) { Engine.ReportException(ex); }
+            }
         }
     }
 
@@ -159,7 +163,11 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             InvokePersistent(new object[] { arg0 });
-            foreach (var l in m_listeners.ToArray()) l(arg0);
+            foreach (var l in m_listeners.ToArray())
+            {
+                try { l(arg0); }
+                catch (Exception ex) { Engine.ReportException(ex); }
+            }
         }
     }
 }
