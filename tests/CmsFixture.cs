@@ -16,7 +16,9 @@ public sealed class CmsFixture
     static CmsFixture()
     {
         string stateDir = Path.Combine(Path.GetTempPath(), "cms-tests-" + Guid.NewGuid().ToString("N"));
-        s_server = new CmsServer.CmsServer(0, null, stateDir);
+        DataDir = Path.Combine(stateDir, "data");
+        CopyFolder(CmsServer.CmsServer.DefaultDataDir, DataDir);
+        s_server = new CmsServer.CmsServer(0, DataDir, stateDir);
         s_server.Start();
         HttpClient.DefaultProxy = new WebProxy($"http://127.0.0.1:{s_server.Port}");
         AppDomain.CurrentDomain.ProcessExit += (s, e) => s_server.Dispose();
@@ -24,12 +26,28 @@ public sealed class CmsFixture
 
     public CmsServer.CmsServer Server { get { return s_server; } }
 
-    /// <summary>Starts the app from its Loader scene with a fresh data folder, as the Player does.</summary>
-    public static Player.Host StartApp()
+    /// <summary>The server's own copy of its data folder, which a test may change (settings, packs).</summary>
+    public static readonly string DataDir;
+
+    /// <summary>The app's data folder: one per run, as the app reads it once (AssetPath).</summary>
+    public static readonly string AppDataDir = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>Starts the app from its Loader scene, as the Player does: on a cleared data folder unless it is a restart.</summary>
+    public static Player.Host StartApp(bool restart = false)
     {
-        var host = new Player.Host(Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N")));
+        if (!restart && Directory.Exists(AppDataDir)) Directory.Delete(AppDataDir, true);
+        var host = new Player.Host(AppDataDir);
         Engine.Run(0.1f);
         return host;
+    }
+
+    static void CopyFolder(string from, string to)
+    {
+        foreach (var dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+            Directory.CreateDirectory(dir.Replace(from, to));
+        Directory.CreateDirectory(to);
+        foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            File.Copy(file, file.Replace(from, to));
     }
 }
 
