@@ -33,12 +33,29 @@ public sealed class CmsFixture
     public static readonly string AppDataDir = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
 
     /// <summary>Starts the app from its Loader scene, as the Player does: on a cleared data folder unless it is a restart.</summary>
-    public static Player.Host StartApp(bool restart = false)
+    public static Player.Host StartApp(bool restart = false, bool offline = false)
     {
         if (!restart && Directory.Exists(AppDataDir)) Directory.Delete(AppDataDir, true);
         var host = new Player.Host(AppDataDir);
+        if (offline) Application.internetReachability = NetworkReachability.NotReachable;
         Engine.Run(0.1f);
         return host;
+    }
+
+    /// <summary>Changes the server's settings for one test: the change is undone on Dispose.</summary>
+    public static IDisposable Settings(Func<string, string> change)
+    {
+        var path = Path.Combine(DataDir, "settings.json");
+        var original = File.ReadAllText(path);
+        File.WriteAllText(path, change(original));
+        return new Restore(() => File.WriteAllText(path, original));
+    }
+
+    sealed class Restore : IDisposable
+    {
+        readonly Action m_undo;
+        public Restore(Action undo) { m_undo = undo; }
+        public void Dispose() { m_undo(); }
     }
 
     static void CopyFolder(string from, string to)

@@ -1,5 +1,5 @@
 // Stand-in for WanzyeeStudio's WwwLoader, WwwOption and Coroutiner: loads over the engine stand-in's WWW,
-// answers on a later frame and keeps each download in a cache folder until DeleteCache.
+// answers on a later frame and keeps each download from a server in a cache folder until DeleteCache.
 using System;
 using System.Collections;
 using System.IO;
@@ -71,12 +71,11 @@ namespace WanzyeeStudio
 
         IEnumerator Run(WwwOption option, Action<WwwLoader, byte[]> onDone)
         {
-            var cache = RetrieveCache(option);
-            m_www = new WWW(cache != null ? cache.FullName : option.url, option.form);
+            m_www = new WWW(option.url, option.form);
             yield return m_www;
             byte[] data = m_www.bytes;
             error = m_www.error;
-            if (error == null && cache == null) File.WriteAllBytes(CachePath(option), data);
+            if (error == null && option.url.StartsWith("http")) File.WriteAllBytes(CachePath(option), data);
             m_done = true;
             onDone(this, data);
         }

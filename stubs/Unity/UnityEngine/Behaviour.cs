@@ -178,11 +178,14 @@ namespace UnityEngine
     {
         internal static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         internal static bool suspended;
+        static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
 
         internal static void Call(MonoBehaviour mb, string message, params object[] args)
         {
-            var m = mb.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
-                args.Select(a => a.GetType()).ToArray(), null);
+            var key = mb.GetType().FullName + "." + message + "/" + args.Length;
+            if (!s_methods.TryGetValue(key, out var m))
+                s_methods[key] = m = mb.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                    args.Select(a => a.GetType()).ToArray(), null);
             if (m == null) return;
             object result;
             try { result = m.Invoke(mb, args); }
