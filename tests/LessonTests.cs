@@ -1,0 +1,128 @@
+using Xunit;
+
+/// <summary>Job 4: a page's lesson in the Main scene, step by step as the sequence orders it.</summary>
+[Collection("app")]
+public class LessonTests
+{
+    readonly CmsServer.CmsServer m_server;
+    static int s_phone;
+
+    public LessonTests(CmsFixture fixture) { m_server = fixture.Server; }
+
+    /// <summary>A signed-in user opens a pack, finds a page and presses start.</summary>
+    Player.Host OpenLesson(string pack, string page)
+    {
+        var app = CmsFixture.StartApp();
+        string phone = "1390000" + (++s_phone).ToString("0000");
+        var verify = new SMSVerifyRequestModel { phone = phone, deviceId = "d" };
+        Pump.Ok(UserHandler.requestSMSVerify(verify, SMSVerify.REGISTER));
+        Pump.Ok(UserHandler.userRegister(new UserRegisterRequestModel
+        {
+            phone = phone, name = "Ann", password = "pw1234", passwordConfirm = "pw1234", dob = "2015/01/01",
+            gender = "female", verifyCode = m_server.LastCode(phone, "register"), region = "cn",
+        }));
+        Pump.Ok(Singleton<AccManager>.Instance.Login(new UserLoginRequestModel { phone = phone, password = "pw1234" }));
+        app.Run("wait 4");
+        app.Run("click " + pack);
+        app.Run("wait 3");
+        app.Run("see " + page);
+        app.Run("wait 0.5");
+        app.Run("click 开始");
+        app.Run("wait 0.5");
+        return app;
+    }
+
+    [Fact]
+    public void PagePlaysTextWithItsSoundThenTheVideoThenEnds()
+    {
+        var app = OpenLesson("动物", "animals_cat");
+        var screen = app.Run("show");
+        Assert.StartsWith("== Main ==", screen);
+        Assert.Contains("NameCn: \"猫\"", screen);
+        Assert.Contains("ContentText: \"The cat says meow.\"", screen);
+        Assert.Contains("(playing cat", screen);
+
+        app.Run("wait 1.5");
+        screen = app.Run("show");
+        Assert.DoesNotContain("ContentText", screen);
+        Assert.Contains("(video cat.mp4 PLAYING)", screen);
+
+        app.Run("video end");
+        screen = app.Run("show");
+        Assert.DoesNotContain("PLAYING", screen);
+        Assert.Contains("Image: <image cat>", screen);
+    }
+
+    [Fact]
+    public void TextQuestionRefusesAWrongChoiceAndGoesOnAfterTheRightOne()
+    {
+        var app = OpenLesson("动物", "animals_dog");
+        Assert.Contains("Question: \"What does the dog say?\"", app.Run("show"));
+
+        app.Run("click Meow");
+        var screen = app.Run("show");
+        Assert.Contains("\"再猜一次！\"", screen);
+        Assert.Contains("MC_TextChoice(Clone): [button, disabled]", screen);
+        app.Run("wait 1.1");
+        Assert.DoesNotContain("[button, disabled]", app.Run("show"));
+
+        app.Run("click Woof");
+        Assert.Contains("\"猜对了！\"", app.Run("show"));
+        app.Run("wait 1.6");
+        Assert.Contains("MC_TextChoice(Clone): [button]", app.Run("show"));
+    }
+
+    [Fact]
+    public void ImageQuestionAnsweredRightShowsTheNextImage()
+    {
+        var app = OpenLesson("世界", "world_china");
+        app.Run("tap world_china");
+        app.Run("wait 0.5");
+        app.Run("click 开始");
+        app.Run("wait 0.5");
+        var screen = app.Run("show");
+        Assert.Contains("Question: \"Which animal lives in China?\"", screen);
+        Assert.Contains("ChoiceImage: <image panda>", screen);
+
+        app.Run("click A");
+        Assert.Contains("\"猜对了！\"", app.Run("show"));
+        app.Run("wait 1.6");
+        screen = app.Run("show");
+        Assert.DoesNotContain("Question", screen);
+        Assert.Contains("Image: <image", screen);
+    }
+
+    [Fact]
+    public void AudioStepPausesAndResumesWhereItStopped()
+    {
+        var app = OpenLesson("世界", "world_australia");
+        app.Run("tap world_australia");
+        app.Run("wait 0.5");
+        app.Run("click 开始");
+        app.Run("wait 0.6");
+        Assert.Contains("(playing australia", app.Run("show"));
+
+        app.Run("click AudioPauseButton");
+        app.Run("wait 2");
+        var screen = app.Run("show");
+        Assert.DoesNotContain("(playing", screen);
+        Assert.Contains("Text: \"播放\"", screen);
+
+        app.Run("click AudioPauseButton");
+        app.Run("wait 1.2");
+        Assert.Contains("(video australia.mp4 PLAYING)", app.Run("show"));
+    }
+
+    [Fact]
+    public void RestartPlaysTheSequenceAgainAndBackReturnsToTheScan()
+    {
+        var app = OpenLesson("动物", "animals_cat");
+        app.Run("wait 1.5");
+        app.Run("click RestartButton");
+        Assert.Contains("ContentText: \"The cat says meow.\"", app.Run("show"));
+
+        app.Run("click BackButton");
+        app.Run("wait 1");
+        Assert.StartsWith("== LocalAR ==", app.Run("show"));
+    }
+}
