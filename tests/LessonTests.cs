@@ -9,8 +9,10 @@ public class LessonTests
 
     public LessonTests(CmsFixture fixture) { m_server = fixture.Server; }
 
+    Player.Host OpenLesson(string pack, string page) { return OpenLesson(m_server, pack, page); }
+
     /// <summary>A signed-in user opens a pack, finds a page and presses start.</summary>
-    Player.Host OpenLesson(string pack, string page)
+    internal static Player.Host OpenLesson(CmsServer.CmsServer server, string pack, string page)
     {
         var app = CmsFixture.StartApp();
         string phone = "1390000" + (++s_phone).ToString("0000");
@@ -19,7 +21,7 @@ public class LessonTests
         Pump.Ok(UserHandler.userRegister(new UserRegisterRequestModel
         {
             phone = phone, name = "Ann", password = "pw1234", passwordConfirm = "pw1234", dob = "2015/01/01",
-            gender = "female", verifyCode = m_server.LastCode(phone, "register"), region = "cn",
+            gender = "female", verifyCode = server.LastCode(phone, "register"), region = "cn",
         }));
         Pump.Ok(Singleton<AccManager>.Instance.Login(new UserLoginRequestModel { phone = phone, password = "pw1234" }));
         app.Run("wait 4");
