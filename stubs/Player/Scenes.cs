@@ -204,7 +204,7 @@ namespace Player
             B.Button(login, "ForgotPWButton", c, "OnForgotPWBtnClicked");
             B.Button(login, "BackButton", c, "OnBackBtnClicked");
 
-            var register = B.Go("RegisterPage", canvas);
+            var register = B.Go("RegisterPage", canvas, true, 1000);
             B.Set(c, "m_registerPage", register);
             B.Set(c, "m_userIcon", B.Image(register, "UserIcon", Prefabs.DefaultIcon));
             B.Button(register, "UserIconButton", c, "OnUserIconBtnClicked");
@@ -220,7 +220,7 @@ namespace Player
             B.Button(register, "ReturnButton", c, "OnReturnBtnClicked");
             B.Set(c, "m_registerAge", AgePicker(register, "Age", c));
 
-            var forgot = B.Go("ForgotPwPage", canvas);
+            var forgot = B.Go("ForgotPwPage", canvas, true, -1000);
             B.Set(c, "m_forgotPwPage", forgot);
             B.Set(c, "m_forgotPwPhoneNumber", B.Input(forgot, "Phone"));
             B.Button(forgot, "RequestVerifyCodeButton", c, "OnForgotPWRequestVerifyCodeBtnClicked");
@@ -247,9 +247,9 @@ namespace Player
             B.Set(c, "m_phoneNumber", B.Text(canvas, "PhoneNumber"));
             B.Set(c, "m_gender", B.Dropdown(canvas, "Gender", "性别", "男", "女"));
             B.Set(c, "m_password", B.Input(canvas, "Password"));
-            B.Set(c, "m_age", AgePicker(canvas, "Age", c));
             B.Button(canvas, "ConfirmButton", c, "OnEditConfirmBtnClicked");
             B.Button(canvas, "BackButton", c, "OnBackBtnClicked");
+            B.Set(c, "m_age", AgePicker(canvas, "Age", c));
             B.Set(c, "m_userIconPicker", IconPicker(canvas, c));
         }
 
