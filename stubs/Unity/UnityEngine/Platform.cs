@@ -161,6 +161,7 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json)
         {
+            if (string.IsNullOrEmpty(json)) return default(T);
             try { return JsonSerializer.Deserialize<T>(json, s_options); }
             catch (JsonException ex) { throw new ArgumentException("JSON parse error: " + ex.Message, ex); }
         }
