@@ -42,6 +42,18 @@ public sealed class CmsFixture
         return host;
     }
 
+    /// <summary>An account made and signed in through the app's handlers.</summary>
+    public static void SignIn(string phone, bool login = true)
+    {
+        Pump.Ok(UserHandler.requestSMSVerify(new SMSVerifyRequestModel { phone = phone, deviceId = "test-device" }, SMSVerify.REGISTER));
+        Pump.Ok(UserHandler.userRegister(new UserRegisterRequestModel
+        {
+            phone = phone, name = "Alice", password = "pw1234", passwordConfirm = "pw1234", dob = "2010-01-02", gender = "male",
+            verifyCode = s_server.LastCode(phone, "register"), region = "cn",
+        }));
+        if (login) Pump.Ok(UserHandler.login(new UserLoginRequestModel { phone = phone, password = "pw1234" }));
+    }
+
     /// <summary>Changes the server's settings for one test: the change is undone on Dispose.</summary>
     public static IDisposable Settings(Func<string, string> change)
     {

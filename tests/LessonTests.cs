@@ -4,26 +4,13 @@ using Xunit;
 [Collection("app")]
 public class LessonTests
 {
-    readonly CmsServer.CmsServer m_server;
     static int s_phone;
 
-    public LessonTests(CmsFixture fixture) { m_server = fixture.Server; }
-
-    Player.Host OpenLesson(string pack, string page) { return OpenLesson(m_server, pack, page); }
-
     /// <summary>A signed-in user opens a pack, finds a page and presses start.</summary>
-    internal static Player.Host OpenLesson(CmsServer.CmsServer server, string pack, string page)
+    internal static Player.Host OpenLesson(string pack, string page)
     {
         var app = CmsFixture.StartApp();
-        string phone = "1390000" + (++s_phone).ToString("0000");
-        var verify = new SMSVerifyRequestModel { phone = phone, deviceId = "d" };
-        Pump.Ok(UserHandler.requestSMSVerify(verify, SMSVerify.REGISTER));
-        Pump.Ok(UserHandler.userRegister(new UserRegisterRequestModel
-        {
-            phone = phone, name = "Ann", password = "pw1234", passwordConfirm = "pw1234", dob = "2015/01/01",
-            gender = "female", verifyCode = server.LastCode(phone, "register"), region = "cn",
-        }));
-        Pump.Ok(Singleton<AccManager>.Instance.Login(new UserLoginRequestModel { phone = phone, password = "pw1234" }));
+        CmsFixture.SignIn("1390000" + (++s_phone).ToString("0000"));
         app.Run("wait 4");
         app.Run("click " + pack);
         app.Run("wait 3");

@@ -39,18 +39,6 @@ public class MenuWebNetworkTests : IDisposable
         return app;
     }
 
-    /// <summary>An account made and signed in through the app's handlers.</summary>
-    void SignIn(string phone, bool login = true)
-    {
-        Pump.Ok(UserHandler.requestSMSVerify(new SMSVerifyRequestModel { phone = phone, deviceId = "test-device" }, SMSVerify.REGISTER));
-        Pump.Ok(UserHandler.userRegister(new UserRegisterRequestModel
-        {
-            phone = phone, name = "Alice", password = "pw1234", passwordConfirm = "pw1234", dob = "2010-01-02", gender = "male",
-            verifyCode = m_fixture.Server.LastCode(phone, "register"), region = "cn",
-        }));
-        if (login) Pump.Ok(UserHandler.login(new UserLoginRequestModel { phone = phone, password = "pw1234" }));
-    }
-
     [Fact]
     public void SideMenuShowsTheSignInPromptThenTheProfileAndItsEntriesLeadOn()
     {
@@ -66,7 +54,7 @@ public class MenuWebNetworkTests : IDisposable
         Assert.DoesNotContain("联系我们", Screen(app, "click CloseButton"));
 
         Assert.StartsWith("== Login ==", Screen(app, "click MenuButton", "click LoginButton", "wait 2"));
-        SignIn("13600000011");
+        CmsFixture.SignIn("13600000011");
         Play(app, "click BackButton", "wait 3");
         menu = Screen(app, "click MenuButton");
         Assert.StartsWith("== LocalAR ==", menu);
@@ -85,7 +73,7 @@ public class MenuWebNetworkTests : IDisposable
     public void ShopEntryLoadsTheStartUpLinkInTheWebViewAndBackReturnsToTheLesson()
     {
         var app = OpenPack();
-        SignIn("13600000012");
+        CmsFixture.SignIn("13600000012");
         Play(app, "see animals_cat", "wait 2.5", "click 开始", "wait 3");
         Assert.Contains("ShopButton", Screen(app, "click MenuButton"));
 
@@ -102,7 +90,7 @@ public class MenuWebNetworkTests : IDisposable
     public void RequestWithoutNetworkShowsTheConnectionDialogAndReloadsTheScene()
     {
         var app = OpenPack();
-        SignIn("13600000013", login: false);
+        CmsFixture.SignIn("13600000013", login: false);
         Play(app, "click MenuButton", "click LoginButton", "wait 2", "network off", "type Phone 13600000013", "type Password pw1234",
             "click LoginButton", "wait 2");
         var dialog = app.Run("show");
@@ -132,7 +120,7 @@ public class MenuWebNetworkTests : IDisposable
     public void AnalyticsPrintsScenesButtonsTargetsSignInAndSignOff()
     {
         var app = CmsFixture.StartApp();
-        SignIn("13600000014", login: false);
+        CmsFixture.SignIn("13600000014", login: false);
         var output = Play(app, "wait 4", "click 动物", "wait 3", "see animals_cat", "wait 2.5", "click 开始", "wait 2",
             "type Phone 13600000014", "type Password pw1234", "click LoginButton", "wait 3", "click MenuButton", "click LogoutButton", "wait 2");
 

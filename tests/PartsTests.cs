@@ -7,10 +7,6 @@ using Xunit;
 [Collection("app")]
 public class PartsTests
 {
-    readonly CmsServer.CmsServer m_server;
-
-    public PartsTests(CmsFixture fixture) { m_server = fixture.Server; }
-
     [Fact]
     public void CloudRecognitionHandsTheTargetMetadataToTheServiceOncePerNewTarget()
     {
@@ -59,7 +55,7 @@ public class PartsTests
         var title = Object.FindObjectOfType<PlayAnimation>().GetComponent<UnityEngine.UI.Text>();
         Assert.True(title.color.a < 1f);
 
-        app = LessonTests.OpenLesson(m_server, "动物", "animals_cat");
+        app = LessonTests.OpenLesson("动物", "animals_cat");
         app.Run("wait 1.5");
         var sphere = Object.FindObjectOfType<SphereMirror>();
         Assert.Equal(new Vector2(0.75f, 1), sphere.GetComponent<MeshFilter>().mesh.uv[1]);
