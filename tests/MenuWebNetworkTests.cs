@@ -6,10 +6,7 @@ using Xunit;
 [Collection("app")]
 public class MenuWebNetworkTests : IDisposable
 {
-    readonly CmsFixture m_fixture;
     readonly bool m_logEnabled = Debug.logger.logEnabled;
-
-    public MenuWebNetworkTests(CmsFixture fixture) { m_fixture = fixture; }
 
     /// <summary>Puts back what a test changes globally: the network and the app's own switch-off of Debug.Log.</summary>
     public void Dispose()
