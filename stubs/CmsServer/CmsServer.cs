@@ -189,7 +189,7 @@ namespace CmsServer
                     HttpRequestData req;
                     try
                     {
-                        req = HttpWire.Read(stream, () => HttpWire.WriteContinue(stream));
+                        req = HttpWire.Read(stream);
                     }
                     catch (HttpParseException e)
                     {
@@ -225,8 +225,6 @@ namespace CmsServer
         {
             try
             {
-                if (req.Method == "CONNECT")
-                    return Error(502, 502, "CmsServer does not tunnel CONNECT to " + req.Host);
                 if (req.AbsoluteForm && !string.Equals(req.Host, PublicHost, StringComparison.OrdinalIgnoreCase))
                     return Error(502, 502, "CmsServer only stands in for " + PublicHost + ", not " + req.Host);
 
@@ -980,57 +978,11 @@ namespace CmsServer
             return d;
         }
 
+        /// <summary>The app sends its fields form-encoded (WWWForm).</summary>
         static Dictionary<string, string> ParseBody(HttpRequestData req)
         {
-            var d = new Dictionary<string, string>(StringComparer.Ordinal);
-            if (req.Body == null || req.Body.Length == 0) return d;
-            string ct = req.Header("Content-Type") ?? "";
-            if (ct.IndexOf("multipart/form-data", StringComparison.OrdinalIgnoreCase) >= 0) return ParseMultipart(req.Body, ct);
-            string text = Encoding.UTF8.GetString(req.Body);
-            if (ct.IndexOf("json", StringComparison.OrdinalIgnoreCase) >= 0 || text.TrimStart().StartsWith("{", StringComparison.Ordinal))
-            {
-                try
-                {
-                    if (JsonNode.Parse(text) is JsonObject o)
-                    {
-                        foreach (var kv in o)
-                        {
-                            if (kv.Value == null) d[kv.Key] = "";
-                            else if (kv.Value.GetValueKind() == JsonValueKind.String) d[kv.Key] = kv.Value.GetValue<string>();
-                            else d[kv.Key] = kv.Value.ToJsonString();
-                        }
-                        return d;
-                    }
-                }
-                catch (JsonException) { }
-            }
-            return ParseUrlEncoded(text);
-        }
-
-        static Dictionary<string, string> ParseMultipart(byte[] body, string contentType)
-        {
-            var d = new Dictionary<string, string>(StringComparer.Ordinal);
-            var m = Regex.Match(contentType, "boundary=\"?([^\";]+)\"?", RegexOptions.IgnoreCase);
-            if (!m.Success) return d;
-            string text = Encoding.Latin1.GetString(body);
-            foreach (var rawPart in text.Split("--" + m.Groups[1].Value))
-            {
-                string part = rawPart;
-                if (part.StartsWith("--", StringComparison.Ordinal)) break;
-                if (part.StartsWith("\r\n", StringComparison.Ordinal)) part = part.Substring(2);
-                int headEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                if (headEnd < 0) continue;
-                string head = part.Substring(0, headEnd);
-                string content = part.Substring(headEnd + 4);
-                if (content.EndsWith("\r\n", StringComparison.Ordinal)) content = content.Substring(0, content.Length - 2);
-                var nm = Regex.Match(head, "name=\"([^\"]*)\"", RegexOptions.IgnoreCase);
-                if (!nm.Success) continue;
-                var bytes = Encoding.Latin1.GetBytes(content);
-                d[nm.Groups[1].Value] = Regex.IsMatch(head, "filename=", RegexOptions.IgnoreCase)
-                    ? Convert.ToBase64String(bytes)
-                    : Encoding.UTF8.GetString(bytes);
-            }
-            return d;
+            if (req.Body == null || req.Body.Length == 0) return new Dictionary<string, string>(StringComparer.Ordinal);
+            return ParseUrlEncoded(Encoding.UTF8.GetString(req.Body));
         }
     }
 }

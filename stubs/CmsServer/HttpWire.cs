@@ -52,7 +52,7 @@ namespace CmsServer
         const int MaxBodyBytes = 32 * 1024 * 1024;
 
         /// <summary>Reads one request; returns null when the peer closed before sending anything.</summary>
-        public static HttpRequestData Read(Stream stream, Action sendContinue)
+        public static HttpRequestData Read(Stream stream)
         {
             var buf = new byte[8192];
             var head = new MemoryStream();
@@ -98,26 +98,14 @@ namespace CmsServer
             }
             ParseTarget(req);
 
-            string expect = req.Header("Expect");
-            string te = req.Header("Transfer-Encoding");
             string cl = req.Header("Content-Length");
-            bool hasBody = (te != null && te.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0)
-                || (cl != null && cl != "0");
-            if (hasBody && expect != null && expect.Equals("100-continue", StringComparison.OrdinalIgnoreCase) && leftover.Length == 0)
-                sendContinue();
-
-            var src = new PrefixedStream(leftover, stream);
-            if (te != null && te.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0)
-            {
-                req.Body = ReadChunked(src);
-            }
-            else if (cl != null)
+            if (cl != null)
             {
                 long len;
                 if (!long.TryParse(cl, NumberStyles.None, CultureInfo.InvariantCulture, out len))
                     throw new HttpParseException(400, "bad Content-Length");
                 if (len > MaxBodyBytes) throw new HttpParseException(413, "body too large");
-                req.Body = ReadExactly(src, (int)len);
+                req.Body = ReadExactly(new PrefixedStream(leftover, stream), (int)len);
             }
             return req;
         }
@@ -136,12 +124,6 @@ namespace CmsServer
                 pathAndQuery = end < 0 ? "/" : rest.Substring(end);
                 if (pathAndQuery.StartsWith("?", StringComparison.Ordinal)) pathAndQuery = "/" + pathAndQuery;
                 req.Host = HostOnly(authority);
-            }
-            else if (req.Method == "CONNECT")
-            {
-                req.AbsoluteForm = true;
-                req.Host = HostOnly(target);
-                pathAndQuery = "/";
             }
             else
             {
@@ -188,44 +170,6 @@ namespace CmsServer
             return result;
         }
 
-        static string ReadLine(Stream s)
-        {
-            var sb = new StringBuilder();
-            while (true)
-            {
-                int c = s.ReadByte();
-                if (c < 0) throw new HttpParseException(400, "truncated chunked body");
-                if (c == '\n') break;
-                if (c != '\r') sb.Append((char)c);
-                if (sb.Length > 4096) throw new HttpParseException(400, "chunk line too long");
-            }
-            return sb.ToString();
-        }
-
-        static byte[] ReadChunked(Stream s)
-        {
-            var body = new MemoryStream();
-            while (true)
-            {
-                string line = ReadLine(s);
-                int semi = line.IndexOf(';');
-                if (semi >= 0) line = line.Substring(0, semi);
-                int size;
-                if (!int.TryParse(line.Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out size) || size < 0)
-                    throw new HttpParseException(400, "bad chunk size");
-                if (size == 0)
-                {
-                    while (ReadLine(s).Length > 0) { }
-                    break;
-                }
-                if (body.Length + size > MaxBodyBytes) throw new HttpParseException(413, "body too large");
-                var chunk = ReadExactly(s, size);
-                body.Write(chunk, 0, chunk.Length);
-                ReadLine(s);
-            }
-            return body.ToArray();
-        }
-
         public static void Write(Stream stream, HttpResponseData res, bool omitBody)
         {
             var sb = new StringBuilder();
@@ -242,12 +186,6 @@ namespace CmsServer
             stream.Flush();
         }
 
-        public static void WriteContinue(Stream stream)
-        {
-            var b = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
-            stream.Write(b, 0, b.Length);
-            stream.Flush();
-        }
 
         public static string Reason(int status)
         {
