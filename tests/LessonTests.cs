@@ -6,7 +6,7 @@ public class LessonTests
 {
     static int s_phone;
 
-    /// <summary>A signed-in user opens a pack, finds a page and presses start.</summary>
+    /// <summary>A signed-in user opens a pack, finds a page (tapping it, as a multi-target pack asks) and presses start.</summary>
     internal static Player.Host OpenLesson(string pack, string page)
     {
         var app = CmsFixture.StartApp();
@@ -15,6 +15,8 @@ public class LessonTests
         app.Run("click " + pack);
         app.Run("wait 3");
         app.Run("see " + page);
+        app.Run("wait 0.5");
+        app.Run("tap " + page);
         app.Run("wait 0.5");
         app.Run("click 开始");
         app.Run("wait 0.5");
@@ -65,10 +67,6 @@ public class LessonTests
     public void ImageQuestionAnsweredRightShowsTheNextImage()
     {
         var app = OpenLesson("世界", "world_china");
-        app.Run("tap world_china");
-        app.Run("wait 0.5");
-        app.Run("click 开始");
-        app.Run("wait 0.5");
         var screen = app.Run("show");
         Assert.Contains("Question: \"Which animal lives in China?\"", screen);
         Assert.Contains("ChoiceImage: <image panda>", screen);
@@ -85,10 +83,7 @@ public class LessonTests
     public void AudioStepPausesAndResumesWhereItStopped()
     {
         var app = OpenLesson("世界", "world_australia");
-        app.Run("tap world_australia");
-        app.Run("wait 0.5");
-        app.Run("click 开始");
-        app.Run("wait 0.6");
+        app.Run("wait 0.1");
         Assert.Contains("(playing australia", app.Run("show"));
 
         app.Run("click AudioPauseButton");
