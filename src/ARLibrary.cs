@@ -31,6 +31,7 @@ public class ARLibrary : Singleton<ARLibrary>
     private int m_totalLoading = 0;
 
     private Action m_preloadFinishCallback;
+    private Action<Exception> m_preloadFailCallback;
 
     public ARLibraryIndex GetIndexById(string id)
     {
@@ -65,11 +66,17 @@ public class ARLibrary : Singleton<ARLibrary>
         m_requestList = new uList<ARMetedataModel>();
         List<ARMetedataModel> assetArr = Singleton<GeneralManager>.Instance.currentBundleConfig.metadatas;
 
-        // Runs when the queue becomes empty; this also covers a bundle with no metadata, since the
-        // first progress update finds nothing queued.
+        // Runs when the queue becomes empty; a bundle with no metadata gets one progress update
+        // after the loop below, which finds nothing queued.
         m_preloadFinishCallback = ()=>
         { 
             promise.Resolve();
+            Singleton<DialogManager>.Instance.CloseLoadingCanvas();
+        };
+        // Runs when a picture fails to load; the rest of the queue is not loaded.
+        m_preloadFailCallback = ex =>
+        {
+            promise.Reject(ex);
             Singleton<DialogManager>.Instance.CloseLoadingCanvas();
         };
     
@@ -78,6 +85,11 @@ public class ARLibrary : Singleton<ARLibrary>
         {
             addQueue(assetArr[i]);
             m_totalLoading++;
+        }
+
+        if (assetArr.Count == 0)
+        {
+            notifyChanges();
         }
 
         return promise;
@@ -128,8 +140,12 @@ public class ARLibrary : Singleton<ARLibrary>
     void GetResourcesFromBundle(ARMetedataModel arMetadata)
     {
         ARLibraryIndex newIndex = new ARLibraryIndex();
-        // Only success is handled here, so the queue advances only when a picture loads.
-        LoadSprite(arMetadata).Done(index => 
+        // The queue advances only when a picture loads; a failure ends the preload.
+        LoadSprite(arMetadata).Catch(ex =>
+        {
+            inRequest = false;
+            m_preloadFailCallback(ex);
+        }).Done(index => 
         {
             newIndex = index;
             Index.Add(newIndex);

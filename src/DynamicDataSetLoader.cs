@@ -19,6 +19,7 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
     [SerializeField]
     private string m_dataSetName;
     private IEnumerable<TrackableBehaviour> m_trackableBehaviour;
+    private HashSet<TrackableBehaviour> m_detectedTrackables;
 
     private AROperationController m_selectedActiveCode;
     private List<AROperationController> m_allCodeOperation;
@@ -60,6 +61,7 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
         RSG.Promise promise = new RSG.Promise();
         m_handler = null;
         Init();
+        StopAllCoroutines();
 
         if (isStartEvent)
         {
@@ -67,6 +69,14 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
         }
 
         VuforiaBehaviour.Instance.UpdateEvent -= OnTrackablesUpdated;
+
+        if (m_dataSet != null)
+        {
+            var objectTracker = TrackerManager.Instance.GetTracker<ObjectTracker>();
+            objectTracker.DeactivateDataSet(m_dataSet);
+            objectTracker.DestroyDataSet(m_dataSet, false);
+            m_dataSet = null;
+        }
 
         if (m_trackableBehaviour != null)
         {
@@ -88,6 +98,7 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
         isCodeLost = false;
 
         m_allCodeOperation = new List<AROperationController>();
+        m_detectedTrackables = new HashSet<TrackableBehaviour>();
         // The target size applied by SetTrackableData depends on the mode: 155 for single, 60
         // otherwise.
         m_augmentationObjectSize = Singleton<GeneralManager>.Instance.arDataSet.type == ARServiceDataSet.Type.single ? 155f : 60f;
@@ -230,6 +241,7 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
 
             isCodeLost = false;
             var _trackables = TrackerManager.Instance.GetStateManager().GetActiveTrackableBehaviours();
+            m_detectedTrackables.RemoveWhere(t => !_trackables.Contains(t));
 
             m_handler.TrackerLost(_trackables);
         }
@@ -239,10 +251,18 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
 
             isCodeDetected = false;
             var _trackables = TrackerManager.Instance.GetStateManager().GetActiveTrackableBehaviours();
+            // The detected target is the first active one whose detection is not handled yet, else
+            // the first active one; none is left when it was lost again before this update.
+            var _trackable = _trackables.Except(m_detectedTrackables).FirstOrDefault() ?? _trackables.FirstOrDefault();
+            if (_trackable == null)
+            {
+                return;
+            }
+            m_detectedTrackables.Add(_trackable);
 
             // The overlay is only created on the first detection of a target. Later detections
             // reuse the child controller.
-            if (_trackables.First().transform.childCount <= 0)
+            if (_trackable.transform.childCount <= 0)
             {
                 //AR Operation Object
                 ResourceGameObject _operation = new ResourceGameObject();
@@ -250,7 +270,7 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
                 GameObject _operationObj = GameObject.Instantiate(_operation.Get());
                 _operation.Unload();
 
-                _operationObj.transform.parent = _trackables.First().transform;
+                _operationObj.transform.parent = _trackable.transform;
                 _operationObj.transform.localPosition = new Vector3(0f, 0f, 0f);
                 _operationObj.transform.localRotation = Quaternion.identity;
                 _operationObj.transform.localScale = Vector3.one;
@@ -259,18 +279,18 @@ public class DynamicDataSetLoader : Singleton<DynamicDataSetLoader>, ITrackableE
                 var _opController = _operationObj.GetComponent<AROperationController>();
                 m_allCodeOperation.Add(_opController);
 
-                ARLibraryIndex _ARIndex = Singleton<ARLibrary>.Instance.GetIndexById(_trackables.First().TrackableName);
+                ARLibraryIndex _ARIndex = Singleton<ARLibrary>.Instance.GetIndexById(_trackable.TrackableName);
                 _opController.SetData(_ARIndex);
 
                 m_handler.TrackerDetected(_opController);
             }
             else
             {
-                var _opController = _trackables.First().gameObject.GetComponentInChildren<AROperationController>();
+                var _opController = _trackable.gameObject.GetComponentInChildren<AROperationController>();
                 m_handler.TrackerDetected(_opController);
             }
 
-            Singleton<UMAnalyticsManager>.Instance.onTargetRegonition(_trackables.First().TrackableName);
+            Singleton<UMAnalyticsManager>.Instance.onTargetRegonition(_trackable.TrackableName);
         }
     }
 

@@ -8,12 +8,13 @@ public class FocusMode : MonoBehaviour {
 
     private bool mVuforiaStarted = false;
     private string m_currentFocusMode;
-    private Vector2 cellSize = new Vector2(Screen.width / 2, Screen.height / 10);
+    private Vector2 cellSize;
     private float PosY;
     private float PosX = 10;
 
     public void InitFocusMode()
     {
+        cellSize = new Vector2(Screen.width / 2, Screen.height / 10);
         changeFocus(m_focusMode);
     }
 

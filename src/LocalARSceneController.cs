@@ -55,12 +55,12 @@ public class LocalARSceneController : Singleton< LocalARSceneController > {
     }
 
     public void SetARCodeLink( string _url ) {
-        // An empty or null url hides the link; a later non-empty url sets the text but does not
-        // show the link again.
+        // An empty or null url hides the link; a non-empty url sets the text and shows it.
         if( _url == null || string.Empty == _url ) {
             m_arCodeLink.gameObject.SetActive( false );
         } else {
             m_arCodeLink.text = _url;
+            m_arCodeLink.gameObject.SetActive( true );
         }
     }
 

@@ -540,6 +540,12 @@ public class SplashSceneController : Singleton<SplashSceneController>
         {
             Resources.UnloadUnusedAssets();
             SceneHelper.Instance.LoadSceneAsync(Constraint.Scene.LocalAR, true, true);
+        }, ex =>
+        {
+            DialogManager.Instance.ShowSystemDialog(Constraint.ErrorMsg.ErrorTitle, Constraint.ErrorMsg.LoadResourcesFailure, (cda) =>
+            {
+                SceneHelper.Instance.LoadSceneAsync(Constraint.Scene.Splash, true, true);
+            });
         });
     }
 

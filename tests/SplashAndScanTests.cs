@@ -119,6 +119,42 @@ public class SplashAndScanTests
     }
 
     [Fact]
+    public void PictureThatFailsToPreloadShowsTheLoadErrorAndReturnsToTheSplash()
+    {
+        OpenPack("动物");
+        File.Delete(AssetPath.File.BundlePath + "animals/dog.png");
+
+        var app = OpenPack("动物", restart: true);
+        Assert.Contains("Content: \"载入资源失败\"", app.Run("show"));
+        app.Run("click 确定");
+        app.Run("wait 4");
+        Assert.Contains("Name: \"动物\"", app.Run("show"));
+    }
+
+    [Fact]
+    public void PackWithoutPagesOpensTheScan()
+    {
+        OpenPack("动物");
+        var config = LitJson.JsonMapper.ToObject<BundleConfig>(File.ReadAllText(AnimalsConfig));
+        config.metadatas.Clear();
+        File.WriteAllText(AnimalsConfig, LitJson.JsonMapper.ToJson(config));
+
+        Assert.StartsWith("== LocalAR ==", OpenPack("动物", restart: true).Run("show"));
+    }
+
+    [Fact]
+    public void PageSeenAndLostBeforeAnUpdateIsPassedOver()
+    {
+        var app = OpenPack("动物");
+        UnityEngine.Engine.exceptions.Clear();
+        var camera = Vuforia.TrackerManager.Instance.GetStateManager();
+        camera.SetTargetSeen("animals_cat", true);
+        camera.SetTargetSeen("animals_cat", false);
+        app.Run("wait 0.5");
+        Assert.Empty(UnityEngine.Engine.exceptions);
+    }
+
+    [Fact]
     public void SeenPageShowsItsNamesPlaysItsSoundThenWobblesTheStartButton()
     {
         var app = OpenPack("动物");

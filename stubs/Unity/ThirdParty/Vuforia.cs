@@ -139,6 +139,7 @@ namespace Vuforia
     public class DataSet
     {
         internal readonly List<KeyValuePair<string, Vector2>> targets = new List<KeyValuePair<string, Vector2>>();
+        internal readonly List<TrackableBehaviour> behaviours = new List<TrackableBehaviour>();
 
         public bool Load(string name)
         {
@@ -177,8 +178,24 @@ namespace Vuforia
                 itb.TrackableName = target.Key;
                 itb.size = target.Value;
                 state.trackables.Add(itb);
+                dataSet.behaviours.Add(itb);
             }
             return dataSet.targets.Count > 0;
+        }
+
+        /// <summary>The dataset's targets are no longer tracked.</summary>
+        public bool DeactivateDataSet(DataSet dataSet)
+        {
+            var state = TrackerManager.Instance.GetStateManager();
+            return dataSet.behaviours.Count(b => state.trackables.Remove(b)) > 0;
+        }
+
+        public bool DestroyDataSet(DataSet dataSet, bool destroyTrackables)
+        {
+            if (destroyTrackables) foreach (var b in dataSet.behaviours) UnityEngine.Object.Destroy(b.gameObject);
+            dataSet.behaviours.Clear();
+            dataSet.targets.Clear();
+            return true;
         }
     }
 
@@ -193,10 +210,10 @@ namespace Vuforia
             return trackables.ToArray();
         }
 
-        /// <summary>The most recently found target first.</summary>
+        /// <summary>In the order they were found, the earliest first.</summary>
         public IEnumerable<TrackableBehaviour> GetActiveTrackableBehaviours()
         {
-            return GetTrackableBehaviours().Where(t => t.IsTracked).OrderByDescending(t => t.foundAt).ToArray();
+            return GetTrackableBehaviours().Where(t => t.IsTracked).OrderBy(t => t.foundAt).ToArray();
         }
 
         /// <summary>The host's camera sees or loses a target; more than the hinted number are not tracked at once.</summary>
