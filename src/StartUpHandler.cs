@@ -87,8 +87,8 @@ public static class StartUpHandler
 
         ZipVersion data = m_zipVersions.Find(d => d._id.Equals(_id));
 
-        // Throws when the id is missing from a non-empty list, because Find returns null.
-        if (data.zipVersion > version)
+        // An id missing from the list gives null from Find, which means no update.
+        if (data != null && data.zipVersion > version)
         {
             return data.zipLink;
         }

@@ -115,6 +115,13 @@ public class CmsTests
     }
 
     [Fact]
+    public void CheckBundleUpdateGivesNoUpdateForAPackTheServerDoesNotList()
+    {
+        Pump.Ok(StartUpHandler.checkZipVersion());
+        Assert.Equal(string.Empty, StartUpHandler.CheckBundleUpdate("oceans", 0));
+    }
+
+    [Fact]
     public void ServerErrorsRejectOrLogOut()
     {
         const string phone = "13800000002";
