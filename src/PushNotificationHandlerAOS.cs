@@ -32,7 +32,7 @@ public class PushNotificationHandlerAOS : Singleton<PushNotificationHandlerAOS>,
     //Set the DND time, users won't receive any notification during this period
     public void setNoDisturbMode(int startHour, int startMinute, int endHour, int endMinute)
     {
-        m_baidupush.CallStatic("setNoDisturbMode");
+        m_baidupush.CallStatic("setNoDisturbMode", startHour, startMinute, endHour, endMinute);
     }
 
     public void storeRegisteredData(string responseString)

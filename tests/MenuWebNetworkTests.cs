@@ -114,6 +114,15 @@ public class MenuWebNetworkTests : IDisposable
     }
 
     [Fact]
+    public void NoDisturbModeHandsItsWindowToThePushService()
+    {
+        CmsFixture.StartApp();
+        var handler = (PushNotificationHandlerAOS)Singleton<PushNotificationManager>.Instance.notificationHandler;
+        handler.setNoDisturbMode(22, 30, 7, 15);
+        Assert.Equal(new[] { 22, 30, 7, 15 }, AndroidJavaObject.NoDisturbMode);
+    }
+
+    [Fact]
     public void AnalyticsPrintsScenesButtonsTargetsSignInAndSignOff()
     {
         var app = CmsFixture.StartApp();

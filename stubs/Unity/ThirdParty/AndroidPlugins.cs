@@ -17,6 +17,9 @@ namespace UnityEngine
 
         public AndroidJavaObject(string className, params object[] args) { m_className = className; }
 
+        /// <summary>The do-not-disturb window last set: start hour, start minute, end hour, end minute.</summary>
+        public static int[] NoDisturbMode { get; private set; }
+
         /// <summary>Whether a picker waits for the host's pick or cancel.</summary>
         public static bool PickerOpen { get { return s_pickerObject != null; } }
 
@@ -76,7 +79,7 @@ namespace UnityEngine
                 case "stopPush": s_pushEnabled = false; return default(T);
                 case "resumePush": s_pushEnabled = true; return default(T);
                 case "isPushEnabled": return (T)(object)s_pushEnabled;
-                case "setNoDisturbMode": return default(T);
+                case "setNoDisturbMode": NoDisturbMode = Array.ConvertAll(args, a => (int)a); return default(T);
             }
             throw new InvalidOperationException("No Java method " + m_className + "." + methodName);
         }
