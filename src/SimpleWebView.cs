@@ -101,15 +101,15 @@ public class SimpleWebView : MonoBehaviour {
     }
 
     /// <summary>
-    /// Zero means no margin. Otherwise the screen size is divided by the value, so 1080 and 10 give
-    /// 108.
+    /// Zero means no margin. Otherwise the value is a percentage of the screen size, so 1080 and 10
+    /// give 108.
     /// </summary>
     private int CalculateMarginsPercent(int ScreenSize, float percent)
     {
         if (percent == 0)
             return 0;
 
-        return Mathf.RoundToInt(ScreenSize / percent);
+        return Mathf.RoundToInt(ScreenSize * percent / 100);
     }
 
     /// <summary>
