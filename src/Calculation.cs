@@ -180,10 +180,10 @@ public class Calculation
     public static int SecondsBetweenTwoDateTime(DateTime dt1, DateTime dt2)
     {
         TimeSpan _diff = dt2 - dt1;
-        int intdiff = (int)_diff.TotalMilliseconds;
+        int intdiff = (int)_diff.TotalSeconds;
 
         // Fractions of a second are dropped before the absolute value is taken.
-        return Mathf.Abs(intdiff / 1000);
+        return Mathf.Abs(intdiff);
     }
 
     /// <summary>

@@ -419,13 +419,24 @@ public class SplashSceneController : Singleton<SplashSceneController>
         string destinationFolder = AssetPath.File.BundlePath + m_UnzipOptions.First().Key;
         string source = WwwLoader.cacheFolder + "/" + cacheFile.Name;
 
-        ZipUtils zip = ZipUtils.Decompress(1, source, destinationFolder, () =>
+        ZipUtils zip = ZipUtils.Decompress(1, source, destinationFolder, (unzipped) =>
         {
             #region Unzip Finished
 
             this.Log("DeleteCache");
             WwwLoader.DeleteCache(m_UnzipOptions.First().Value);
             m_UnzipOptions.Remove(m_UnzipOptions.First().Key);
+            if (!unzipped)
+            {
+                // A pack that cannot be unpacked is reported as an unreadable config is, and the
+                // scene reloads so the download can be tried again.
+                DialogManager.Instance.ShowSystemDialog(Constraint.ErrorMsg.ErrorTitle, Constraint.ErrorMsg.InvalidZipFormat, (cda) =>
+                {
+                    bool back = SceneHelper.Instance.PreviousScene.Equals(Constraint.Scene.Main) ? false : true;
+                    SceneHelper.Instance.LoadSceneAsync(SceneHelper.Instance.CurrentScene, true, back);
+                });
+                return;
+            }
             OnUnzipFinished();
 
             #endregion

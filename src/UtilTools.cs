@@ -21,7 +21,7 @@ public static class UtilTools {
                 Application.systemLanguage.ToString().Substring(0, 3).ToUpper() + "-" +
                 Application.platform.ToString().Substring(0, 3).ToUpper() + "-" +
                 String.Format("{0:X}", Convert.ToInt32(timestamp)) + "-" +
-                String.Format("{0:X}", Convert.ToInt32(Time.time * 1000000)) + "-" +
+                String.Format("{0:X}", Convert.ToInt64(Time.time * 1000000)) + "-" +
                 String.Format("{0:X}", rng.Next(1000000000));
 
             // PadRight only lengthens, so an ID already longer than 36 characters is kept whole.

@@ -16,7 +16,7 @@ public class ZipUtils
     static int[] progress;
     static int[] progress2;
 
-    ZipUtils (string zipfilePath, string exportLocation, bool unZip, Action callback)
+    ZipUtils (string zipfilePath, string exportLocation, bool unZip, Action<bool> callback)
 	{
         if (unZip)
         {
@@ -24,15 +24,15 @@ public class ZipUtils
 
             int res = lzip.decompress_File(zipfilePath, exportLocation, progress, (byte[])null, progress2);
             Log(res == 1 ? "multithreaded ok" : "multithreaded error: " + res);
-            // Runs whatever lzip returned. Only the log shows a result other than 1.
-            callback();
+            // Tells the callback whether lzip returned 1 (success).
+            callback(res == 1);
         }
     }
 
     public int[] Progress { get { return progress; } }
     public int[] Progress2 { get { return progress2; } }
 
-    public static ZipUtils Decompress(int fileCount, string zipfilePath, string exportLocation, Action callback)
+    public static ZipUtils Decompress(int fileCount, string zipfilePath, string exportLocation, Action<bool> callback)
 	{
         // The arrays are resized to fileCount before the path checks, so they are replaced even
         // when an argument exception follows.

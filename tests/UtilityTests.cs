@@ -100,6 +100,15 @@ public class UtilityTests
     }
 
     [Fact]
+    public void GetDayPassCountsAMonthApart()
+    {
+        var older = new DateTime(2020, 1, 1, 10, 0, 0);
+        var newer = new DateTime(2020, 2, 1, 12, 0, 0);
+        Assert.Equal(31 * 86400 + 7200, Calculation.SecondsBetweenTwoDateTime(older, newer));
+        Assert.Equal(31, Calculation.GetDayPass(older, newer));
+    }
+
+    [Fact]
     public void ServerTimeRoundTripsTodayIsoString()
     {
         string iso = Calculation.GetTodayISOString();
@@ -233,11 +242,26 @@ public class UtilityTests
         string outDir = Path.Combine(dir, "out");
         bool called = false;
 
-        ZipUtils.Decompress(2, zipPath, outDir, () => called = true);
+        ZipUtils.Decompress(2, zipPath, outDir, ok => called = ok);
 
         Assert.True(called);
         Assert.Equal("content of config", File.ReadAllText(Path.Combine(outDir, "config")));
         Assert.Equal("content of media/cat.txt", File.ReadAllText(Path.Combine(outDir, "media", "cat.txt")));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void ZipUtilsReportsAnArchiveItCannotRead()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ziptest-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        string zipPath = Path.Combine(dir, "pack.zip");
+        File.WriteAllText(zipPath, "not a zip");
+        bool? unzipped = null;
+
+        ZipUtils.Decompress(1, zipPath, Path.Combine(dir, "out"), ok => unzipped = ok);
+
+        Assert.False(unzipped);
         Directory.Delete(dir, true);
     }
 
@@ -248,7 +272,7 @@ public class UtilityTests
     public void ZipUtilsRejectsEmptyPaths(string zipPath, string outDir, string param)
     {
         bool called = false;
-        var ex = Assert.Throws<ArgumentNullException>(() => ZipUtils.Decompress(1, zipPath, outDir, () => called = true));
+        var ex = Assert.Throws<ArgumentNullException>(() => ZipUtils.Decompress(1, zipPath, outDir, ok => called = true));
         Assert.Equal(param, ex.ParamName);
         Assert.False(called);
     }
@@ -268,6 +292,18 @@ public class UtilityTests
 
         PlayerPrefs.SetString(key, "stored-id");
         Assert.Equal("stored-id", UtilTools.GetUniqueID());
+        PlayerPrefs.DeleteKey(key);
+    }
+
+    [Fact]
+    public void GetUniqueIdAfterTheAppHasRunForAnHour()
+    {
+        string key = Constraint.PrefKey.Authorization_unique_id;
+        Engine.Run(Math.Max(0, 3600 - Time.time));
+        PlayerPrefs.SetString(key, "stored-id");
+        Assert.Equal("stored-id", UtilTools.GetUniqueID());
+        PlayerPrefs.DeleteKey(key);
+        Assert.StartsWith("CHI-AND-", UtilTools.GetUniqueID());
         PlayerPrefs.DeleteKey(key);
     }
 
