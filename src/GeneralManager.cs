@@ -51,7 +51,8 @@ public class GeneralManager : Singleton<GeneralManager>
 
     /// <summary>
     /// Returns the url of the first bundle whose version differs from the version in startUpData,
-    /// or an empty string if none differ. The bundleData argument is overwritten on each loop pass.
+    /// or an empty string if none differ; a bundle that startUpData no longer lists is skipped. The
+    /// bundleData argument is overwritten on each loop pass.
     /// </summary>
     public string CheckBundleUpdate(StartUpDataModel.Bundle bundleData)
     {
@@ -62,7 +63,7 @@ public class GeneralManager : Singleton<GeneralManager>
         foreach (BundleConfig bundle in bundleConfigs)
         {
             bundleData = startUpData.bundles.Find(d => d.category == bundle.id);
-            if (!bundleData.version.Equals(bundle.version))
+            if (bundleData != null && !bundleData.version.Equals(bundle.version))
             {
                 return bundleData.url;
             }

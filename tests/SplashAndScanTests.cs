@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -105,6 +106,24 @@ public class SplashAndScanTests
         {
             OpenPack("动物", restart: true);
             Assert.Contains("\"1.0.1\"", File.ReadAllText(AnimalsConfig));
+        }
+    }
+
+    [Fact]
+    public void DownloadedPackStillOpensAfterTheServerDropsAnotherOpenedPack()
+    {
+        var app = OpenPack("动物");
+        app.Run("click BackButton");
+        app.Run("wait 5");
+        app.Run("click 世界");
+        app.Run("wait 3");
+        using (CmsFixture.Settings(s => { var o = JsonNode.Parse(s); o["packs"].AsArray().RemoveAt(1); return o.ToJsonString(); }))
+        {
+            app.Run("click BackButton");
+            app.Run("wait 5");
+            app.Run("click 动物");
+            app.Run("wait 3");
+            Assert.StartsWith("== LocalAR ==", app.Run("show"));
         }
     }
 
