@@ -125,6 +125,9 @@ public class SceneHelper : Singleton<SceneHelper>
         Promise finish = new Promise ();
 
         Log("ShowLoadingSceneCanvas - m_prefabLoadingSceneCanvas = " + (m_prefabLoadingSceneCanvas == null));
+        // A canvas still open from an earlier load is replaced, not left behind.
+        if (m_LoadingSceneCanvas != null)
+            Destroy(m_LoadingSceneCanvas);
         m_LoadingSceneCanvas = Instantiate(m_prefabLoadingSceneCanvas);
         // Keeps the canvas alive across the scene load so it covers the switch.
         DontDestroyOnLoad(m_LoadingSceneCanvas);

@@ -127,6 +127,7 @@ public class SplashSceneController : Singleton<SplashSceneController>
                 // Reads only the first line. This matches WriteInitializeData, which writes the
                 // whole response with a single WriteLine.
                 var readString = _st.ReadLine();
+                _st.Close();
                 BaseStartUpDataModel responseData = JsonMapper.ToObject<BaseStartUpDataModel>(readString);
 
                 GeneralManager.Instance.startUpData = responseData.data;

@@ -1,11 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Marked obsolete; it derives from the Android handler's singleton type, and only the start call
-/// does anything.
+/// Marked obsolete; only the start call does anything.
 /// </summary>
 [System.Obsolete]
-public class UMAnalyticsHandlerIOS : Singleton<UMAnalyticsHandlerAOS>, BaseUMAnalyticsInterface
+public class UMAnalyticsHandlerIOS : Singleton<UMAnalyticsHandlerIOS>, BaseUMAnalyticsInterface
 {
     public void StartUmengAnalytics()
     {
