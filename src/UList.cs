@@ -52,7 +52,7 @@ public class uList<T> : List<T>
     {
         get
         {
-            return (_currentIndex - 1) > 0;
+            return (_currentIndex - 1) >= 0;
         }
     }
     public T MovePrevious

@@ -160,7 +160,7 @@ public class UtilityTests
 
     [Theory]
     [InlineData(0, true, false)]
-    [InlineData(1, true, false)]
+    [InlineData(1, true, true)]
     [InlineData(2, false, true)]
     public void UListChecksNeighbours(int index, bool hasNext, bool hasPrevious)
     {
