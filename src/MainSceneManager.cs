@@ -151,6 +151,8 @@ public class MainSceneManager : Singleton<MainSceneManager>, IOperationsHelper
 	/// </summary>
 	public void DownloadFinished ()
 	{
+		isAudioPlaying = haveAudio;
+		isVideoPlaying = haveVideo;
 		if (haveSprite) {
 			m_uiController.ShowSprite ();
 		}
