@@ -50,9 +50,9 @@ public class OperationsHelper : Singleton<OperationsHelper>
         {
             Log("Preload Finish");
             m_requestList = new uList<Operations>();
+            isPreload = false;
             if (m_finishLoadingCallback != null)
                 m_finishLoadingCallback();
-            isPreload = false;
         }
         else
         {
@@ -305,8 +305,8 @@ public class OperationsHelper : Singleton<OperationsHelper>
     #region GetAssets
 
     /// <summary>
-    /// The head stays in the list while loading and is removed only on success; on an error the
-    /// promise never resolves, so inRequest stays true and the queue stops.
+    /// The head stays in the list while loading and is removed once its load ends; a failed load is
+    /// reported to the helper and the queue goes on.
     /// </summary>
     void GetAssets(Operations _oper)
     {
@@ -363,6 +363,7 @@ public class OperationsHelper : Singleton<OperationsHelper>
             {
                 LogError(loader.error);
                 m_helper.GetOperationsError();
+                promise.Resolve();
                 return;
             }
 
@@ -414,6 +415,7 @@ public class OperationsHelper : Singleton<OperationsHelper>
             {
                 LogError(loader.error);
                 m_helper.GetOperationsError();
+                promise.Resolve();
                 return;
             }
             
@@ -460,6 +462,8 @@ public class OperationsHelper : Singleton<OperationsHelper>
             {
                 LogError(loader.error);
                 m_helper.GetOperationsError();
+                choices.CurrentIndex = 0;
+                _callback.Invoke();
                 return;
             }
             
