@@ -65,9 +65,9 @@ public class MainSceneController : Singleton<MainSceneController> {
     [SerializeField]
     GameObject m_passObj;
     /// <summary>
-    /// This resolves the first Text under m_passObj on every access.
+    /// This resolves the first Text under m_passObj on every access, also while it is hidden.
     /// </summary>
-    Text m_passText { get { return m_passObj.GetComponentInChildren<Text>(); } }
+    Text m_passText { get { return m_passObj.GetComponentInChildren<Text>(true); } }
     [SerializeField]
     MC_TextController m_mcTextContainer;
 
@@ -230,6 +230,8 @@ public class MainSceneController : Singleton<MainSceneController> {
     /// </summary>
     void OnAudioFinished() {
         this.Log("OnAudioFinished");
+
+        m_audioPausePosition = 0;
 
         // The audio button shares the video play and pause sprites.
         m_audioPauseBtn.sprite = m_videoPlayImage;
@@ -628,11 +630,12 @@ public class MainSceneController : Singleton<MainSceneController> {
         this.Log("OnAudioPauseBtnClicked");
 
         // The button toggles on isPlaying. A clip that ended by itself is not playing, so the next
-        // press takes this branch and starts again from the stored pause position.
+        // press takes this branch and starts it again from the beginning.
         if (!GetAudioSource.isPlaying) {
             // set position and play 
             // should replay audio
-            GetAudioSource.PlayScheduled(m_audioPausePosition);
+            GetAudioSource.time = m_audioPausePosition;
+            GetAudioSource.Play();
 
             // Initial display btn, text
             m_audioPauseBtn.sprite = m_videoPauseImage;

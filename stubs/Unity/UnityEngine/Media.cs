@@ -125,13 +125,19 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        float m_startedAt = -1, m_pausedAt = -1;
+        float m_startedAt = -1, m_pausedAt = -1, m_seek;
         public AudioClip lastOneShot { get; private set; }
 
         public bool isPlaying { get { return clip != null && m_startedAt >= 0 && m_pausedAt < 0 && Time.time - m_startedAt < clip.length; } }
-        public float time { get { return m_startedAt < 0 ? 0 : Math.Min((m_pausedAt >= 0 ? m_pausedAt : Time.time) - m_startedAt, clip != null ? clip.length : 0); } }
+        /// <summary>Set while not playing, the position the next Play starts from.</summary>
+        public float time
+        {
+            get { return m_startedAt < 0 ? 0 : Math.Min((m_pausedAt >= 0 ? m_pausedAt : Time.time) - m_startedAt, clip != null ? clip.length : 0); }
+            set { if (isPlaying) m_startedAt = Time.time - value; else m_seek = value; }
+        }
         public void Play() { PlayScheduled(0); }
-        public void PlayScheduled(double position) { m_startedAt = Time.time - (float)position; m_pausedAt = -1; }
+        /// <summary>As in Unity, dspTime is an absolute time (here the game clock); a past time plays at once.</summary>
+        public void PlayScheduled(double dspTime) { m_startedAt = Math.Max(Time.time, (float)dspTime) - m_seek; m_seek = 0; m_pausedAt = -1; }
         public void Stop() { m_startedAt = -1; m_pausedAt = -1; }
         public void Pause() { if (isPlaying) m_pausedAt = Time.time; }
         public void PlayOneShot(AudioClip oneShot) { lastOneShot = oneShot; }
