@@ -54,10 +54,10 @@ public sealed class CmsFixture
         if (login) Pump.Ok(UserHandler.login(new UserLoginRequestModel { phone = phone, password = "pw1234" }));
     }
 
-    /// <summary>Changes the server's settings for one test: the change is undone on Dispose.</summary>
-    public static IDisposable Settings(Func<string, string> change)
+    /// <summary>Changes the server's settings (or another file of its data, such as a pack's config) for one test: the change is undone on Dispose.</summary>
+    public static IDisposable Settings(Func<string, string> change, string file = "settings.json")
     {
-        var path = Path.Combine(DataDir, "settings.json");
+        var path = Path.Combine(DataDir, file);
         var original = File.ReadAllText(path);
         File.WriteAllText(path, change(original));
         return new Restore(() => File.WriteAllText(path, original));

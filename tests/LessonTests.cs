@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>Job 4: a page's lesson in the Main scene, step by step as the sequence orders it.</summary>
@@ -5,6 +6,9 @@ using Xunit;
 public class LessonTests
 {
     static int s_phone;
+
+    const string CatConfig = "packs/animals/config.json";
+    const string CatText = "\"text\": \"The cat says meow.\"\n            },";
 
     /// <summary>A signed-in user opens a pack, finds a page (tapping it, as a multi-target pack asks) and presses start.</summary>
     internal static Player.Host OpenLesson(string pack, string page)
@@ -84,7 +88,9 @@ public class LessonTests
     {
         var app = OpenLesson("世界", "world_australia");
         app.Run("wait 0.1");
-        Assert.Contains("(playing australia", app.Run("show"));
+        var playing = Regex.Match(app.Run("show"), @"\(playing australia [0-9.]+s\)").Value;
+        Assert.StartsWith("(playing australia 0.", playing);
+        Assert.NotEqual("(playing australia 0.0s)", playing);
 
         app.Run("click AudioPauseButton");
         app.Run("wait 2");
@@ -93,6 +99,7 @@ public class LessonTests
         Assert.Contains("Text: \"播放\"", screen);
 
         app.Run("click AudioPauseButton");
+        Assert.Contains(playing, app.Run("show"));
         app.Run("wait 1.2");
         Assert.Contains("(video australia.mp4 PLAYING)", app.Run("show"));
     }
@@ -108,5 +115,55 @@ public class LessonTests
         app.Run("click BackButton");
         app.Run("wait 1");
         Assert.StartsWith("== LocalAR ==", app.Run("show"));
+    }
+
+    [Fact]
+    public void AStepWithSoundAndVideoGoesOnOnlyAfterBothAndItsSoundStartsOverWhenPlayedAgain()
+    {
+        using (CmsFixture.Settings(s => s.Replace(CatText, CatText + " { \"type\": \"video\", \"url\": \"http://cms.example/user/v1/sc/static/media/animals/cat.mp4\" },"), CatConfig))
+        {
+            var app = OpenLesson("动物", "animals_cat");
+            app.Run("wait 0.3");
+            app.Run("click AudioPauseButton");
+            app.Run("click AudioPauseButton");
+            app.Run("wait 1.6");
+            var screen = app.Run("show");
+            Assert.Contains("ContentText: \"The cat says meow.\"", screen);
+            Assert.Contains("(video cat.mp4 PLAYING)", screen);
+            Assert.DoesNotContain("(playing", screen);
+
+            app.Run("click AudioPauseButton");
+            Assert.Contains("(playing cat 0.0s)", app.Run("show"));
+            app.Run("video end");
+            Assert.DoesNotContain("ContentText", app.Run("show"));
+        }
+    }
+
+    [Fact]
+    public void ASoundThatFailsToLoadStillLetsTheStepShowItsPicture()
+    {
+        const string sound = "world/australia.wav\" },";
+        using (CmsFixture.Settings(s => s.Replace(sound, "world/gone.wav\" },"), "packs/world/config.json"))
+        {
+            var app = OpenLesson("世界", "world_australia");
+            app.Run("wait 0.5");
+            Assert.Contains("Image: <image australia>", app.Run("show"));
+        }
+    }
+
+    [Fact]
+    public void ReplayOnTheFirstQuestionPlaysTheStepBeforeItAndTheQuestionTakesItsAnswerAgain()
+    {
+        var app = OpenLesson("动物", "animals_dog");
+        app.Run("click ReplayButton");
+        app.Run("wait 0.2");
+        var screen = app.Run("show");
+        Assert.Contains("ContentText: \"The dog says woof.\"", screen);
+        Assert.Contains("(playing dog", screen);
+
+        app.Run("wait 1.6");
+        Assert.Contains("Question: \"What does the dog say?\"", app.Run("show"));
+        app.Run("click Woof");
+        Assert.Contains("\"猜对了！\"", app.Run("show"));
     }
 }
