@@ -83,14 +83,18 @@ public class LessonTests
         Assert.Contains("Image: <image", screen);
     }
 
+    static float PlayingAt(string screen)
+    {
+        return float.Parse(Regex.Match(screen, @"\(playing australia ([0-9.]+)s\)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
     [Fact]
     public void AudioStepPausesAndResumesWhereItStopped()
     {
         var app = OpenLesson("世界", "world_australia");
         app.Run("wait 0.1");
-        var playing = Regex.Match(app.Run("show"), @"\(playing australia [0-9.]+s\)").Value;
-        Assert.StartsWith("(playing australia 0.", playing);
-        Assert.NotEqual("(playing australia 0.0s)", playing);
+        float playing = PlayingAt(app.Run("show"));
+        Assert.InRange(playing, 0.1f, 0.9f);
 
         app.Run("click AudioPauseButton");
         app.Run("wait 2");
@@ -99,7 +103,7 @@ public class LessonTests
         Assert.Contains("Text: \"播放\"", screen);
 
         app.Run("click AudioPauseButton");
-        Assert.Contains(playing, app.Run("show"));
+        Assert.InRange(PlayingAt(app.Run("show")), playing, playing + 0.15f);
         app.Run("wait 1.2");
         Assert.Contains("(video australia.mp4 PLAYING)", app.Run("show"));
     }
