@@ -40,7 +40,7 @@ public class EditProfileSceneManager : Singleton<EditProfileSceneManager>
         model.profilePic = picStr;
 
         // On success the promise is never resolved; completion is shown instead by closing the
-        // loading canvas and leaving the scene. Only a validation failure rejects it.
+        // loading canvas and leaving the scene. A validation failure or a failed update rejects it.
         if(CheckDataCorrection(model))
         {
             UserHandler.updateUserProfile(model)
@@ -50,7 +50,7 @@ public class EditProfileSceneManager : Singleton<EditProfileSceneManager>
 
                 bool isGoBack = Singleton<SceneHelper>.Instance.PreviousScene.Equals(Constraint.Scene.Main) ? false : true;
                 Singleton<SceneHelper>.Instance.LoadSceneAsync(Singleton<SceneHelper>.Instance.PreviousScene, true, isGoBack);
-            });
+            }, promise.Reject);
         }
         else
         {

@@ -374,5 +374,17 @@ public class AccountTests : IDisposable
         Assert.Contains(Dialog(message), screen);
     }
 
+    [Fact]
+    public void AProfileUpdateTheServerRefusesRejects()
+    {
+        m_server.TokenLifetimeSeconds = 2;
+        Register("13700000017", "pw-refused");
+        OpenEditProfile();
+        Thread.Sleep(2100);
+
+        var edit = Singleton<EditProfileSceneManager>.Instance.EditProfile("Eve", null, "", "2010/01/02", "female");
+        Assert.Equal(CmsServer.CmsServer.MsgInvalidToken, Pump.Error(edit).Message);
+    }
+
     #endregion
 }
