@@ -28,7 +28,7 @@ public class AccManager : Singleton<AccManager>
 
     /// <summary>
     /// The returned promise resolves only after both the login call and the profile fetch finish. A
-    /// login failure rejects it. A failure in the profile fetch neither resolves nor rejects it.
+    /// login failure or a failure in the profile fetch rejects it.
     /// </summary>
     public RSG.Promise Login(UserLoginRequestModel _model)
     {
@@ -45,7 +45,7 @@ public class AccManager : Singleton<AccManager>
                 {
                     m_userProfile = profiler;
                     promise.Resolve();
-                });
+                }, promise.Reject);
             });
         return promise;
     }
@@ -92,7 +92,8 @@ public class AccManager : Singleton<AccManager>
 
     public void SetUserProfileFromPlayerPref()
     {
-        // The result of getUserProfile is not used here, so m_userProfile is not set by this call.
+        // The result of getUserProfile is not used here; getUserProfile itself stores the profile
+        // through updateUserProfile, which sets m_userProfile.
         UserHandler.getUserProfile();
     }
 

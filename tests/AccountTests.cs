@@ -274,6 +274,19 @@ public class AccountTests : IDisposable
         Assert.False(Acc.isLogin);
     }
 
+    [Fact]
+    public void LoginWhoseProfileFetchFailsShowsTheServerMessage()
+    {
+        StartAtLogin();
+        CmsFixture.SignIn("13700000018", login: false);
+        m_server.TokenLifetimeSeconds = 0;
+        Run("type LoginPage/Phone 13700000018", "type LoginPage/Password pw1234", "click LoginPage/LoginButton", "wait 2");
+
+        var screen = Screen();
+        Assert.StartsWith("== Login ==", screen);
+        Assert.Contains(Dialog(CmsServer.CmsServer.MsgInvalidToken), screen);
+    }
+
     public static TheoryData<string, int, string, string, string, string, bool, string> RegisterChecks =
         new TheoryData<string, int, string, string, string, string, bool, string>
         {
