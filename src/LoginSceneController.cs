@@ -181,8 +181,8 @@ public class LoginSceneController : Singleton< LoginSceneController > {
         m_registerErrorMsg.gameObject.SetActive( false );
         string iconString = string.Empty;
 
-        // The object name, not the sprite, decides whether the default icon is sent.
-        if( m_userIcon.name.Equals( "userCameraIcon" ) ) {
+        // The default icon is sent while the image still shows it, that is until a photo is picked.
+        if( m_userIcon.sprite == m_defaultIcon ) {
             // The icon travels as a base64 JPG string; the texture must be readable or EncodeToJPG
             // fails.
             iconString = Convert.ToBase64String( m_defaultIcon.texture.EncodeToJPG() );
