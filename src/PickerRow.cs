@@ -164,12 +164,11 @@ public class PickerRow : MonoBehaviour
                 CurrentCellIndex = m_data.options.Count - 1;
         };
 
-        // While the row is Moving, the clamp runs only when the snap tween completes. Otherwise it
-        // runs at once.
+        // The clamp runs at once. While the row is Moving, it runs again when the snap tween
+        // completes.
         if (m_scrollState.Equals(PickerRow.ScrollState.Moving))
             OnStopMovement(_stopCallback);
-        else
-            _stopCallback();
+        _stopCallback();
 
         return m_data.options[CurrentCellIndex];
     }
