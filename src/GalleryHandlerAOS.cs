@@ -89,7 +89,7 @@ public class GalleryHandlerAOS : Singleton<GalleryHandlerAOS>, BaseGalleryInterf
             return; // 以上方法有效则不会到达此处
         }
 
-		if (m_onSuccess != null)
+		if (isGalleryActive && m_onSuccess != null)
 			m_onSuccess(null);
 
 		isGalleryActive = false;
