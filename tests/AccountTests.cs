@@ -102,7 +102,7 @@ public class AccountTests : IDisposable
 
     #endregion
 
-    #region Jobs
+    #region Account flows
 
     [Fact]
     public void LoginStoresTokenAndProfileAndReturnsToLocalAR()

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Job 4: a page's lesson in the Main scene, step by step as the sequence orders it.</summary>
+/// <summary>A page's lesson in the Main scene, step by step as the sequence orders it.</summary>
 [Collection("app")]
 public class LessonTests
 {

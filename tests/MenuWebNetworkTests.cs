@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 10, 11, 14, 15 and 16: side menu, web-view shop, network failures, push registration, analytics.</summary>
+/// <summary>Side menu, web-view shop, network failures, push registration, analytics.</summary>
 [Collection("app")]
 public class MenuWebNetworkTests : IDisposable
 {

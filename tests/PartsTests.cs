@@ -3,7 +3,7 @@ using UnityEngine;
 using Vuforia;
 using Xunit;
 
-/// <summary>Jobs 17, 19 and 20: the cloud-recognition parts, resource assets, and the scene parts.</summary>
+/// <summary>The cloud-recognition parts, resource assets, and the scene parts.</summary>
 [Collection("app")]
 public class PartsTests
 {

@@ -4,7 +4,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 1 to 3: start-up on the Splash scene, pack download, and scanning pages in LocalAR.</summary>
+/// <summary>Start-up on the Splash scene, pack download, and scanning pages in LocalAR.</summary>
 [Collection("app")]
 public class SplashAndScanTests
 {
