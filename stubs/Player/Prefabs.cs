@@ -12,61 +12,61 @@ namespace Player
 
         public static void Build()
         {
-            DefaultIcon = B.Sprite("default_icon");
-            PlayIcon = B.Sprite("play");
-            PauseIcon = B.Sprite("pause");
+            DefaultIcon = Builder.Sprite("default_icon");
+            PlayIcon = Builder.Sprite("play");
+            PauseIcon = Builder.Sprite("pause");
             Font = new Font { name = "Font" };
-            LoadingSceneCanvas = B.Prefab("LoadingSceneCanvas", Loading);
-            LoadingCanvas = B.Prefab("LoadingCanvas", Loading);
-            SystemDialog = B.Prefab("SystemMessageDialog", root =>
+            LoadingSceneCanvas = Builder.Prefab("LoadingSceneCanvas", Loading);
+            LoadingCanvas = Builder.Prefab("LoadingCanvas", Loading);
+            SystemDialog = Builder.Prefab("SystemMessageDialog", root =>
             {
-                var dialog = B.Add<SystemMessageDialogController>(root);
-                var primary = B.Button(root, "PrimaryButton", dialog, "OnPrimaryButtonClick");
-                var secondary = B.Button(root, "SecondaryButton", dialog, "OnSecondaryButtonClick");
-                B.Set(dialog, "m_titleTxt", B.Text(root, "Title"));
-                B.Set(dialog, "m_contentTxt", B.Text(root, "Content"));
-                B.Set(dialog, "m_primaryBtn", primary);
-                B.Set(dialog, "m_primaryBtnCaption", B.Text(primary.gameObject, "Caption"));
-                B.Set(dialog, "m_secondaryBtn", secondary);
-                B.Set(dialog, "m_secondaryBtnCaption", B.Text(secondary.gameObject, "Caption"));
+                var dialog = Builder.Add<SystemMessageDialogController>(root);
+                var primary = Builder.Button(root, "PrimaryButton", dialog, "OnPrimaryButtonClick");
+                var secondary = Builder.Button(root, "SecondaryButton", dialog, "OnSecondaryButtonClick");
+                Builder.Set(dialog, "m_titleTxt", Builder.Text(root, "Title"));
+                Builder.Set(dialog, "m_contentTxt", Builder.Text(root, "Content"));
+                Builder.Set(dialog, "m_primaryBtn", primary);
+                Builder.Set(dialog, "m_primaryBtnCaption", Builder.Text(primary.gameObject, "Caption"));
+                Builder.Set(dialog, "m_secondaryBtn", secondary);
+                Builder.Set(dialog, "m_secondaryBtnCaption", Builder.Text(secondary.gameObject, "Caption"));
             });
-            SplashStartBtn = B.Prefab("SplashStartBtn", root =>
+            SplashStartBtn = Builder.Prefab("SplashStartBtn", root =>
             {
-                B.Add<CanvasGroup>(root);
-                B.Add<SplashStartBtn>(root, "m_btn", B.Add<Button>(root), "m_btnName", B.Text(root, "Name"),
-                    "m_notyetDownloadObj", B.Text(root, "NotYetDownloaded", "未下载").gameObject);
+                Builder.Add<CanvasGroup>(root);
+                Builder.Add<SplashStartBtn>(root, "m_btn", Builder.Add<Button>(root), "m_btnName", Builder.Text(root, "Name"),
+                    "m_notyetDownloadObj", Builder.Text(root, "NotYetDownloaded", "未下载").gameObject);
             });
-            ARTarget = B.Prefab("AROperation", root =>
+            ARTarget = Builder.Prefab("AROperation", root =>
             {
-                var image = B.Go("Image", root);
-                var renderer = B.Add<SpriteRenderer>(image);
-                B.Add<BoxCollider>(image);
-                B.Add<AROperationController>(root, "m_sprRenderer", renderer);
+                var image = Builder.Go("Image", root);
+                var renderer = Builder.Add<SpriteRenderer>(image);
+                Builder.Add<BoxCollider>(image);
+                Builder.Add<AROperationController>(root, "m_sprRenderer", renderer);
             });
             Resources.Register(AssetPath.Prefabs.AROperation, ARTarget);
-            MCTextChoice = B.Prefab("MC_TextChoice", root =>
+            MCTextChoice = Builder.Prefab("MC_TextChoice", root =>
             {
-                B.Add<MC_TextChoices>(root, "m_choices", B.Text(root, "Choice"), "m_image", B.Add<Image>(root),
-                    "m_button", B.Add<Button>(root), "m_answerImage", B.Image(root, "AnswerMark", B.Sprite("answer_mark"), false));
+                Builder.Add<MC_TextChoices>(root, "m_choices", Builder.Text(root, "Choice"), "m_image", Builder.Add<Image>(root),
+                    "m_button", Builder.Add<Button>(root), "m_answerImage", Builder.Image(root, "AnswerMark", Builder.Sprite("answer_mark"), false));
             });
-            MCImageChoice = B.Prefab("MC_ImageChoice", root =>
+            MCImageChoice = Builder.Prefab("MC_ImageChoice", root =>
             {
-                B.Add<MC_ImageChoices>(root, "m_choiceImage", B.Image(root, "ChoiceImage"), "m_borderImage", B.Add<Image>(root),
-                    "m_answerImage", B.Image(root, "AnswerMark", B.Sprite("answer_mark"), false), "m_button", B.Add<Button>(root),
-                    "m_ansText", B.Text(root, "Letter"));
+                Builder.Add<MC_ImageChoices>(root, "m_choiceImage", Builder.Image(root, "ChoiceImage"), "m_borderImage", Builder.Add<Image>(root),
+                    "m_answerImage", Builder.Image(root, "AnswerMark", Builder.Sprite("answer_mark"), false), "m_button", Builder.Add<Button>(root),
+                    "m_ansText", Builder.Text(root, "Letter"));
             });
-            PickerOption = B.Prefab("Option", root => B.Add<Text>(root));
-            PickerRow = B.Prefab("PickerRow", root =>
+            PickerOption = Builder.Prefab("Option", root => Builder.Add<Text>(root));
+            PickerRow = Builder.Prefab("PickerRow", root =>
             {
-                var scroll = B.Add<ScrollRect>(root, "content", (RectTransform)B.Go("Content", root).transform);
-                var row = B.Add<PickerRow>(root, "m_prefOptionText", PickerOption);
+                var scroll = Builder.Add<ScrollRect>(root, "content", (RectTransform)Builder.Go("Content", root).transform);
+                var row = Builder.Add<PickerRow>(root, "m_prefOptionText", PickerOption);
                 scroll.onValueChanged.AddPersistentListener(row, "OnValueChange");
             });
         }
 
         static void Loading(GameObject root)
         {
-            B.Add<LoadingHUD>(root, "m_loadingprogress", B.Text(root, "Progress"), "m_loadingBar", B.Image(root, "Bar"));
+            Builder.Add<LoadingHUD>(root, "m_loadingprogress", Builder.Text(root, "Progress"), "m_loadingBar", Builder.Image(root, "Bar"));
         }
     }
 }
