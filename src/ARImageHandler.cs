@@ -11,17 +11,17 @@ public class ARImageHandler : Singleton<ARImageHandler>
 
     static void Log(string msg)
     {
-        UnityEngine.Debug.Log("[UserHandler] " + msg);
+        UnityEngine.Debug.Log("[ARImageHandler] " + msg);
     }
 
     static void LogWarning(string msg)
     {
-        UnityEngine.Debug.LogWarning("[UserHandler] " + msg);
+        UnityEngine.Debug.LogWarning("[ARImageHandler] " + msg);
     }
 
     static void LogError(string msg)
     {
-        UnityEngine.Debug.LogError("[UserHandler] " + msg);
+        UnityEngine.Debug.LogError("[ARImageHandler] " + msg);
     }
 
     #endregion

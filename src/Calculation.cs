@@ -125,32 +125,29 @@ public class Calculation
 
     public static int GetDayPass(DateTime dt1, DateTime dt2)
     {
-        TimeSpan _diff = dt1 - dt2;
-
         // The seconds are absolute, so the order of the arguments does not change the whole-day
         // count.
         int seconds = SecondsBetweenTwoDateTime(dt1, dt2);
 
         int dayInSeconds = 24 * 60 * 60;
-        int oldStamp = 0;
+        int dayPass = 0;
         DateTime conversionDateTime = dt2;
 
         // Removes the whole elapsed days from dt2 and then adds one more day if the rest still
         // crosses a calendar day according to IsDayPass.
         if (seconds > dayInSeconds)
         {
-            int convertDay = seconds / dayInSeconds;
-            oldStamp = convertDay;
-            conversionDateTime = dt2.AddDays(-oldStamp);
+            dayPass = seconds / dayInSeconds;
+            conversionDateTime = dt2.AddDays(-dayPass);
             seconds = SecondsBetweenTwoDateTime(dt1, conversionDateTime);
         }
 
         if (IsDayPass(dt1, conversionDateTime))
         {
-            oldStamp++;
+            dayPass++;
         }
 
-        return oldStamp;
+        return dayPass;
     }
 
     public static int GetYearPass(DateTime dt1, DateTime dt2)

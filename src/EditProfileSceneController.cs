@@ -134,21 +134,21 @@ public class EditProfileSceneController : Singleton<EditProfileSceneController>
 	public void OnAgePickerFinish(List<string> _text)
 	{
 		DateTime dob;
-		string y;
+		string ageText;
 
 		// If any row is left on the hidden marker, the whole birthday is hidden. _text is in row
 		// order: year, month, day.
 		if (_text.Contains ("保密")) {
 			dob = DateTime.MinValue;
-			y = "保密";
+			ageText = "保密";
 		} else {
 			// Age comes from this date, measured against the current local time.
 			dob = Calculation.StringToDataTime (_text [0], _text [1], _text [2]);	
-			y = Calculation.GetYearPass (DateTime.Now, dob).ToString ();
+			ageText = Calculation.GetYearPass (DateTime.Now, dob).ToString ();
 		}
 
 		m_birthday = dob.ToString ("yyyy/MM/dd");
-		m_age.SetPickerText (y);
+		m_age.SetPickerText (ageText);
 	}
 		
 	public void OnEditConfirmBtnClicked()

@@ -135,24 +135,24 @@ public class LoginSceneController : Singleton< LoginSceneController > {
     public void OnAgePickerFinish( List< string > _text ) {
         
         DateTime dateOfBirth;
-        string ageStar;
+        string ageText;
 
         // Any row left at "保密" makes the whole date secret, stored as DateTime.MinValue.
         if( _text.Contains( "保密" ) ) {
             dateOfBirth = DateTime.MinValue;
-            ageStar = "保密";
+            ageText = "保密";
         } else {
 
             // Use the date that had selected, not current date.
             dateOfBirth = Calculation.StringToDataTime( _text[ 0 ] , _text[ 1 ] , _text[ 2 ] );
             // Age is measured from the chosen birth date to now, for example 2000/01/01 gives the
             // full years passed since then.
-            ageStar = Calculation.GetYearPass( DateTime.Now , dateOfBirth ).ToString();
+            ageText = Calculation.GetYearPass( DateTime.Now , dateOfBirth ).ToString();
         }
 
         // The secret case serialises DateTime.MinValue in this format too, not as an empty string.
         m_dateOfBirth = dateOfBirth.ToString( "yyyy/MM/dd" );
-        m_registerAge.SetPickerText( ageStar );
+        m_registerAge.SetPickerText( ageText );
     }
     #endregion
 
@@ -225,7 +225,7 @@ public class LoginSceneController : Singleton< LoginSceneController > {
     }
 
     public void OnForgotPWRequestVerifyCodeBtnClicked() {
-        Log( "OnRequestVerifyCodeBtnClicked" );
+        Log( "OnForgotPWRequestVerifyCodeBtnClicked" );
         LoginSceneManager.Instance.SendSMSVerificationCode( m_forgotPwPhoneNumber.text , SMSVerify.FORGET_PW );
     }
 
@@ -252,7 +252,7 @@ public class LoginSceneController : Singleton< LoginSceneController > {
     }
 
     public void OnBackBtnClicked() {
-        Log( "OnUserIconBtnClicked" );
+        Log( "OnBackBtnClicked" );
         bool isPreviousSceneMainScene = SceneHelper.Instance.PreviousScene.Equals( Constraint.Scene.Main );
 
         // if user login from local ar scene , go back to local ar scene
@@ -282,7 +282,7 @@ public class LoginSceneController : Singleton< LoginSceneController > {
     }
 
     public void OnGalleryBtnClicked() {
-        Log( "OnCameraBtnClicked" );
+        Log( "OnGalleryBtnClicked" );
         DialogManager.Instance.ShowLoadingCanvas();
         
         GalleryManager.Instance.OpenGallery( SetUserIcon , ( ex ) => {

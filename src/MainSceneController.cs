@@ -561,7 +561,7 @@ public class MainSceneController : Singleton<MainSceneController> {
     /// Raises the restart button clicked event.
     /// </summary>
     public virtual void OnRestartBtnClicked() {
-        this.Log("OnStartBtnClicked");
+        this.Log("OnRestartBtnClicked");
 
         // The manager is reset before StartProcess, so the process starts from a cleared state.
         Singleton<MainSceneManager>.Instance.Reset();

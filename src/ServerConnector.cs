@@ -183,7 +183,7 @@ public class ServerConnector : Singleton<ServerConnector>
 
     protected void LogNetworkData(WWW httpRequest, RequestObject ro)
     {
-        string statusCode = httpRequest.text != null ? httpRequest.text : "N/A";
+        string responseBody = httpRequest.text != null ? httpRequest.text : "N/A";
         string requestHeaders = string.Empty;
         foreach (KeyValuePair<string, string> entry in ro.headers )
         {
@@ -215,7 +215,7 @@ public class ServerConnector : Singleton<ServerConnector>
             "{6})\n" +
             "\n==== Network Logging End====",
             WWW.UnEscapeURL(httpRequest.url), httpRequest.url, ro.Method.ToString(), requestHeaders, requestBody,
-            responseHeaders, statusCode);
+            responseHeaders, responseBody);
 
         if (httpRequest.error != null)
         {

@@ -88,8 +88,7 @@ public static class UserHandler
                     return;
                 }
 
-                // This log text says login although the request fetches the profile.
-                Log("login msg = " + msg);
+                Log("user profile msg = " + msg);
 
                 var data = JsonMapper.ToObject<BaseUserProfile>(msg);
 
