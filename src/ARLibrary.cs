@@ -139,7 +139,6 @@ public class ARLibrary : Singleton<ARLibrary>
 
     void GetResourcesFromBundle(ARMetedataModel arMetadata)
     {
-        ARLibraryIndex newIndex = new ARLibraryIndex();
         // The queue advances only when a picture loads; a failure ends the preload.
         LoadSprite(arMetadata).Catch(ex =>
         {
@@ -147,8 +146,7 @@ public class ARLibrary : Singleton<ARLibrary>
             m_preloadFailCallback(ex);
         }).Done(index => 
         {
-            newIndex = index;
-            Index.Add(newIndex);
+            Index.Add(index);
             m_requestList.RemoveAt(0);
             inRequest = false;
             m_currentLoading++;

@@ -53,7 +53,6 @@ public class MC_ImageController : MonoBehaviour {
 
         RSG.Promise< AudioClip > promise = new RSG.Promise< AudioClip >();
 
-        string audioUrl = _media.url;
         // The promise only resolves; a failed load leaves it pending.
         Singleton<OperationsHelper>.Instance.Load( _media )
                                        .Done(

@@ -55,7 +55,6 @@ public class MC_TextController : MonoBehaviour {
 
         RSG.Promise< AudioClip > promise = new RSG.Promise< AudioClip >();
 
-        string audioUrl = _media.url;
         // Resolves only on success; a failed load leaves the promise pending.
         Singleton<OperationsHelper>.Instance.Load( _media )
                                         .Done(

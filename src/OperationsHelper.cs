@@ -225,14 +225,11 @@ public class OperationsHelper : Singleton<OperationsHelper>
     }
 
     /// <summary>
-    /// The Operations built here is not used; the clip comes straight from the media URL.
+    /// The clip comes straight from the media URL.
     /// </summary>
     public Promise<AudioClip> Load(Choices.Media media)
     {
         Promise<AudioClip> promise = new Promise<AudioClip>();
-        Operations oper = new Operations();
-        oper.type = media.type;
-        oper.url = media.url;
         GetAudio(media).Done(promise.Resolve);
 
         return promise;

@@ -169,7 +169,6 @@ public class PlayAnimation : MonoBehaviour {
 	{
 		switch (m_animationType) {
 		case AnimationType.Translate: 	//漂移動畫
-			Vector3 b = rectTransform.localPosition;
 			if(m_translateMode == Direction.Up)				LeanTween.moveY (rectTransform, m_fDistance,   m_fTime).setEase (m_easeType).setDelay(m_fDelay);
 			else if(m_translateMode == Direction.Right)			LeanTween.moveX (rectTransform, m_fDistance,   m_fTime).setEase (m_easeType).setDelay(m_fDelay);
 			else if(m_translateMode == Direction.Forward)	LeanTween.moveZ (rectTransform, m_fDistance,   m_fTime).setEase (m_easeType).setDelay(m_fDelay);
@@ -186,7 +185,6 @@ public class PlayAnimation : MonoBehaviour {
 			LeanTween.scale(rectTransform,c*m_fSize, m_fTime).setEase(m_easeType).setDelay(m_fDelay);
 			break;
 		case AnimationType.Rotate: 		//旋轉動畫
-			Quaternion d = rectTransform.localRotation;
 			if(m_rotateMode == Direction.Up) 			LeanTween.rotateAround (rectTransform, Vector3.up, 		m_fAngle, m_fTime).setEase(m_easeType).setDelay(m_fDelay);
 			else if(m_rotateMode == Direction.Right) 	LeanTween.rotateAround (rectTransform, Vector3.right, 	m_fAngle, m_fTime).setEase(m_easeType).setDelay(m_fDelay);
 			else if(m_rotateMode == Direction.Forward) 	LeanTween.rotateAround (rectTransform, Vector3.forward,	m_fAngle, m_fTime).setEase(m_easeType).setDelay(m_fDelay);

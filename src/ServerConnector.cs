@@ -140,8 +140,7 @@ public class ServerConnector : Singleton<ServerConnector>
                 switch (request.ParamMode)
                 {
                     case RequestObject.ParameterMode.JSON:
-                        var bytes = System.Text.Encoding.UTF8.GetBytes(request.payloadStr);        
-                        bytes = System.Text.Encoding.ASCII.GetBytes(request.payloadStr.ToCharArray());
+                        var bytes = System.Text.Encoding.ASCII.GetBytes(request.payloadStr.ToCharArray());
                         if (bytes.Length > 0)
                         {
                             request.body = System.Text.Encoding.UTF8.GetBytes(request.payloadStr);

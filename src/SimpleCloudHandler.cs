@@ -87,7 +87,7 @@ public class SimpleCloudHandler : Singleton<SimpleCloudHandler>, ICloudRecoEvent
 
 			// EnableTracking returns null when the result cannot be tracked; metadata is forwarded
 			// only on success.
-			var imageTargetBehaviour = (ImageTargetBehaviour)objectTracker.TargetFinder.EnableTracking(targetSearchResult, m_imageTarget.gameObject);
+			var imageTargetBehaviour = objectTracker.TargetFinder.EnableTracking(targetSearchResult, m_imageTarget.gameObject);
 			
 			if (imageTargetBehaviour != null)
 			{

@@ -420,7 +420,7 @@ public class SplashSceneController : Singleton<SplashSceneController>
         string destinationFolder = AssetPath.File.BundlePath + m_UnzipOptions.First().Key;
         string source = WwwLoader.cacheFolder + "/" + cacheFile.Name;
 
-        ZipUtils zip = ZipUtils.Decompress(1, source, destinationFolder, (unzipped) =>
+        ZipUtils.Decompress(1, source, destinationFolder, (unzipped) =>
         {
             #region Unzip Finished
 
