@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class SystemManager : Singleton<SystemManager> {
 	[Header("System Config")] 
-	[SerializeField]private int m_sleepTimeout = -1;
+	[SerializeField]private int m_sleepTimeout = SleepTimeout.NeverSleep;
 	
 	#region MonoBehaviour Functions
 	void Start() {
@@ -12,7 +12,6 @@ public class SystemManager : Singleton<SystemManager> {
 
 	
 	private void SystemConfig() {
-		// -1 keeps the screen from sleeping, which is the value SleepTimeout.NeverSleep uses.
 		Screen.sleepTimeout = m_sleepTimeout;
 	}
 }

@@ -29,7 +29,7 @@ namespace Player
             Builder.Add<SceneHelper>(Builder.Go("SceneHelper", root), "m_prefabLoadingSceneCanvas", Prefabs.LoadingSceneCanvas);
             Builder.Add<DialogManager>(Builder.Go("DialogManager", root), "m_prefabLoadingCanvas", Prefabs.LoadingCanvas,
                 "m_prefabSystemMsgDialog", Prefabs.SystemDialog);
-            Builder.Add<SystemManager>(Builder.Go("SystemManager", root), "m_sleepTimeout", -1);
+            Builder.Add<SystemManager>(Builder.Go("SystemManager", root), "m_sleepTimeout", SleepTimeout.NeverSleep);
             Builder.Add<PushNotificationManager>(Builder.Go("PushNotificationManager", root));
             Builder.Add<GalleryManager>(Builder.Go("GalleryManager", root));
             Builder.Add<UMAnalyticsManager>(Builder.Go("UMAnalyticsManager", root));

@@ -87,6 +87,11 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; }
     }
 
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
+
     public static class SystemInfo
     {
         /// <summary>Stable for one machine and data folder, like a device's own id.</summary>
